@@ -1,0 +1,124 @@
+using System.Collections.ObjectModel;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using LeftForYou.Data;
+using LeftForYou.Models;
+using LeftForYou.Services;
+
+namespace LeftForYou.ViewModels;
+
+public partial class AccountEditViewModel : BaseViewModel
+{
+    private readonly AppDatabase _database;
+    private readonly VaultService _vault;
+    private readonly DialogService _dialogs;
+    private readonly DataBackupService _backup;
+    private readonly ObservableCollection<string> _categories = [];
+    private AccountEntry? _account;
+
+    public ObservableCollection<string> Categories => _categories;
+
+    [ObservableProperty]
+    private int itemId;
+
+    [ObservableProperty]
+    private string accountTitle = string.Empty;
+
+    [ObservableProperty]
+    private string category = string.Empty;
+
+    [ObservableProperty]
+    private string websiteUrl = string.Empty;
+
+    [ObservableProperty]
+    private string username = string.Empty;
+
+    [ObservableProperty]
+    private string password = string.Empty;
+
+    [ObservableProperty]
+    private string accountNumber = string.Empty;
+
+    [ObservableProperty]
+    private string notes = string.Empty;
+
+    public AccountEditViewModel(AppDatabase database, VaultService vault, DialogService dialogs, DataBackupService backup)
+    {
+        _database = database;
+        _vault = vault;
+        _dialogs = dialogs;
+        _backup = backup;
+    }
+
+    [RelayCommand]
+    private async Task SaveAsync()
+    {
+        await _backup.BackupAppDataAsync("before_edit_account");
+
+        if (_account == null)
+        {
+            return;
+        }
+
+        _account.AccountTitle = AccountTitle.Trim();
+        _account.Category = Category.Trim();
+        _account.WebsiteUrl = WebsiteUrl.Trim();
+        _account.Username = Username.Trim();
+        _account.Password = Password.Trim();
+        _account.AccountNumber = AccountNumber.Trim();
+        _account.Notes = Notes.Trim();
+
+        var stored = await _database.SaveAccountAsync(_account);
+        if (stored <= 0)
+        {
+            await _dialogs.ShowAlertAsync("Save failed", "The account could not be updated.");
+            return;
+        }
+
+        await _backup.BackupAppDataAsync("after_edit_account");
+        await Shell.Current.GoToAsync("..");
+    }
+
+    [RelayCommand]
+    private async Task CancelAsync()
+    {
+        await Shell.Current.GoToAsync("..");
+    }
+
+    partial void OnItemIdChanged(int value)
+    {
+        _ = LoadAsync(value);
+    }
+
+    private async Task LoadAsync(int id)
+    {
+        await LoadCategoriesAsync();
+
+        _account = await _database.GetAccountAsync(id);
+        if (_account == null)
+        {
+            return;
+        }
+
+        AccountTitle = _account.AccountTitle;
+        Category = _account.Category;
+        WebsiteUrl = _account.WebsiteUrl;
+        Username = _account.Username;
+        Password = _vault.IsProtected(_account.Password)
+            ? _vault.UnprotectValue(_account.Password) ?? string.Empty
+            : _account.Password;
+        AccountNumber = _account.AccountNumber;
+        Notes = _account.Notes;
+    }
+
+    private async Task LoadCategoriesAsync()
+    {
+        var categories = await _database.GetCategoriesAsync();
+
+        _categories.Clear();
+        foreach (var category in categories)
+        {
+            _categories.Add(category.Name);
+        }
+    }
+}
