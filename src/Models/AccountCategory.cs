@@ -69,4 +69,8 @@ public sealed class AccountCategory
         [MethodImpl(MethodImplOptions.NoInlining)]
         set => _sortOrder = value;
     }
+
+    /// <summary>The seeded defaults, which can't be renamed or deleted.</summary>
+    [Ignore]
+    public bool IsStock => AccountCategories.Defaults.Contains(Name);
 }

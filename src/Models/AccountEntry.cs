@@ -104,4 +104,10 @@ public sealed class AccountEntry
         [MethodImpl(MethodImplOptions.NoInlining)]
         set => _sortOrder = value;
     }
+
+    /// <summary>
+    /// The setup wizard's name for a login it made (CredentialPages), so that it finds it again;
+    /// empty for accounts added by hand.
+    /// </summary>
+    public string CredentialPage { get; set; } = string.Empty;
 }

@@ -5,16 +5,10 @@ namespace LeftForYou.Pages
 {
     public partial class SettingsPage : ContentPage
     {
-        public SettingsPage()
-        {
-            InitializeComponent();
-        }
-
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            // 每次打开设置页自动检查更新
-            _ = ((SettingsViewModel)BindingContext).CheckForAppUpdateCommand.ExecuteAsync(null);
+            _ = ((SettingsViewModel)BindingContext).RefreshCommand.ExecuteAsync(null);
         }
 
         /// <summary>
@@ -25,7 +19,7 @@ namespace LeftForYou.Pages
         {
             if (sender is Entry entry && BindingContext is SettingsViewModel vm)
             {
-                vm.SaveInstallIdPrefixCommand.Execute(null);
+                vm.ApplyInstallIdCommand.Execute(null);
             }
         }
     }

@@ -8,9 +8,7 @@ public partial class SetupWizardPage : ContentPage
 	/// Throws at construction if the container lacks a wizard view model.
 	/// </summary>
 	public SetupWizardPage()
+		: this(App.Services.GetRequiredService<SetupWizardViewModel>())
 	{
-		InitializeComponent();
-		// InitializeComponent must run first so XAML bindings attach to this context.
-		BindingContext = App.Services.GetRequiredService<SetupWizardViewModel>();
 	}
 }

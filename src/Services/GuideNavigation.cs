@@ -1,71 +1,21 @@
-using LeftForYou.Resources;
-
 namespace LeftForYou.Services;
 
+/// <summary>Moves between AppShell's sections and opens the pages that step links point at.</summary>
 public static class GuideNavigation
 {
-    /// <summary>
-    /// An id of zero or less opens a blank entry; an id that no longer exists also falls back to a
-    /// blank one instead of failing.
-    /// </summary>
-    public static async Task OpenAccountAddEditAsync(int accountId)
-    {
-        // The page may be unregistered, so the user gets an alert instead of an exception.
-        var page = AppCenter.ResolveOptional<Views.AccountAddEditView>();
-        if (page is null)
-        {
-            await AppCenter.DialogService.AlertAsync(WorkflowText.InformationTitle, "THE ADD / EDIT ACCOUNT ENTRY PAGE COULD NOT BE FOUND.");
-            return;
-        }
+    public static Task HomeAsync() => SectionAsync("Home");
+    public static Task StepsAsync() => SectionAsync("Steps");
+    public static Task AccountsAsync() => SectionAsync("Accounts");
+    public static Task ContactsAsync() => SectionAsync("Contacts");
+    public static Task FilesAsync() => SectionAsync("Files");
+    public static Task SettingsAsync() => SectionAsync("Settings");
 
-        var repository = AppCenter.Repository;
-        page.ReplaceInitialState(accountId <= 0 ? Models.AccountEntry.CreateDefault() : await repository.GetAccountAsync(accountId) ?? Models.AccountEntry.CreateDefault());
-        await AppCenter.MainNavigationService.PushAsync(page, true);
-    }
+    /// <summary>The route of the section on show ("Home", "Steps", ...), or empty outside the shell.</summary>
+    public static string CurrentSection() => Shell.Current?.CurrentItem?.CurrentItem?.CurrentItem?.Route ?? string.Empty;
 
-    /// <summary>
-    /// Same id rules as accounts: zero or less, or an unknown id, gives a default contact.
-    /// </summary>
-    public static async Task OpenPersonAddEditAsync(int contactId)
-    {
-        var page = AppCenter.ResolveOptional<Views.PersonAddEditView>();
-        if (page is null)
-        {
-            await AppCenter.DialogService.AlertAsync(WorkflowText.InformationTitle, "THE ADD / EDIT PERSON ENTRY PAGE COULD NOT BE FOUND.");
-            return;
-        }
+    public static Task AccountDetailAsync(int id) => Shell.Current.GoToAsync($"{nameof(Pages.AccountDetailPage)}?id={id}");
 
-        var repository = AppCenter.Repository;
-        page.ReplaceInitialState(contactId <= 0 ? Models.PersonContact.CreateDefault() : await repository.GetPersonContactAsync(contactId) ?? Models.PersonContact.CreateDefault());
-        await AppCenter.MainNavigationService.PushAsync(page, true);
-    }
+    public static Task ContactDetailAsync(int id) => Shell.Current.GoToAsync($"{nameof(Pages.ContactEditPage)}?id={id}");
 
-    public static async Task RefreshVisiblePageIfPossibleAsync()
-    {
-        var navigationPage = AppCenter.MainNavigationPage;
-        var page = navigationPage?.CurrentPage;
-        if (page is null)
-        {
-            return;
-        }
-
-        // Descends through nested navigation pages to the page actually shown; the self-reference
-        // check stops an endless loop.
-        while (page is NavigationPage top && top.CurrentPage is not null && !ReferenceEquals(top.CurrentPage, top))
-        {
-            page = top.CurrentPage;
-        }
-
-        // Pages that refresh themselves take precedence over reloading a list view model.
-        if (page is LeftForYou.Views.IGuideRefreshableView refreshable)
-        {
-            await refreshable.RefreshAsync();
-            return;
-        }
-
-        if (page is BindableObject bindable && bindable.BindingContext is LeftForYou.ViewModels.ListViewModelBase model)
-        {
-            await model.LoadAsync();
-        }
-    }
+    private static Task SectionAsync(string route) => Shell.Current?.GoToAsync("//" + route) ?? Task.CompletedTask;
 }

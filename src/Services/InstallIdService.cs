@@ -13,6 +13,19 @@ public sealed class InstallIdService
 
     public static string FilePath => Path.Combine(FileSystem.AppDataDirectory, FileName);
 
+    /// <summary>The stored id; the first read makes one and stores it.</summary>
+    public Guid CurrentId
+    {
+        get
+        {
+            if (Guid.TryParse(Preferences.Default.Get(PreferencesKey, string.Empty), out var id))
+                return id;
+            id = Guid.NewGuid();
+            Persist(id);
+            return id;
+        }
+    }
+
     /// <summary>
     /// Overwrites the stored id, so this install then acts as the one the id came from.
     /// </summary>

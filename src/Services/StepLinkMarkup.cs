@@ -3,6 +3,12 @@ using System.Text.RegularExpressions;
 namespace LeftForYou.Services;
 
 /// <param name="Text">Literal segment text (for <see cref="StepLinkKind"/> tokens, the label before <c>::</c>).</param>
+public enum StepLinkKind
+{
+    Account,
+    Contact
+}
+
 public readonly record struct StepLinkSegment(string Text, StepLinkKind? Kind, int? Id);
 
 /// <summary>
@@ -21,4 +27,40 @@ public static class StepLinkMarkup
     static readonly Regex Token = new(
         @"\[\[(?<kind>(account|contact)::|::)(?<label>.+?)\]\]",
         RegexOptions.CultureInvariant | RegexOptions.IgnoreCase);
+
+    /// <summary>
+    /// Splits a body into text and link segments; each link's Id is the account (by title) or the
+    /// contact (by name) that its label names, or null when nothing has that name.
+    /// </summary>
+    public static IReadOnlyList<StepLinkSegment> Parse(string? body)
+    {
+        var segments = new List<StepLinkSegment>();
+        if (string.IsNullOrEmpty(body))
+            return segments;
+
+        var database = Application.Current is null ? null : App.Services?.GetService<Data.AppDatabase>();
+        var position = 0;
+        foreach (Match match in Token.Matches(body))
+        {
+            if (match.Index > position)
+                segments.Add(new StepLinkSegment(body[position..match.Index], null, null));
+            var label = match.Groups["label"].Value;
+            var kindText = match.Groups["kind"].Value.TrimEnd(':');
+            if (kindText.Length == 0)
+            {
+                segments.Add(new StepLinkSegment(label, null, null));
+            }
+            else
+            {
+                var kind = string.Equals(kindText, AccountKind, StringComparison.OrdinalIgnoreCase) ? StepLinkKind.Account : StepLinkKind.Contact;
+                segments.Add(new StepLinkSegment(label, kind, database?.FindLinkTargetId(kind, label)));
+            }
+
+            position = match.Index + match.Length;
+        }
+
+        if (position < body.Length)
+            segments.Add(new StepLinkSegment(body[position..], null, null));
+        return segments;
+    }
 }

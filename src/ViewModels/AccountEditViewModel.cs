@@ -60,18 +60,18 @@ public partial class AccountEditViewModel : BaseViewModel
             return;
         }
 
-        _account.AccountTitle = AccountTitle.Trim();
+        _account.Title = AccountTitle.Trim();
         _account.Category = Category.Trim();
         _account.WebsiteUrl = WebsiteUrl.Trim();
-        _account.Username = Username.Trim();
-        _account.Password = Password.Trim();
-        _account.AccountNumber = AccountNumber.Trim();
+        _account.UsernameEncrypted = _vault.ProtectValue(Username.Trim());
+        _account.PasswordEncrypted = _vault.ProtectValue(Password.Trim());
+        _account.AccountNumberEncrypted = _vault.ProtectValue(AccountNumber.Trim());
         _account.Notes = Notes.Trim();
 
         var stored = await _database.SaveAccountAsync(_account);
         if (stored <= 0)
         {
-            await _dialogs.ShowAlertAsync("Save failed", "The account could not be updated.");
+            await _dialogs.AlertAsync("Save failed", "The account could not be updated.");
             return;
         }
 
@@ -94,24 +94,24 @@ public partial class AccountEditViewModel : BaseViewModel
     {
         await LoadCategoriesAsync();
 
-        _account = await _database.GetAccountAsync(id);
+        _account = await _database.GetAccountAsync(id) ?? new AccountEntry();
         if (_account == null)
         {
             return;
         }
 
-        AccountTitle = _account.AccountTitle;
+        AccountTitle = _account.Title;
         Category = _account.Category;
         WebsiteUrl = _account.WebsiteUrl;
-        Username = _account.Username;
-        Password = _vault.IsProtected(_account.Password)
-            ? _vault.UnprotectValue(_account.Password) ?? string.Empty
-            : _account.Password;
-        AccountNumber = _account.AccountNumber;
+        Username = _vault.UnprotectValue(_account.UsernameEncrypted) ?? string.Empty;
+        Password = _vault.IsProtected(_account.PasswordEncrypted)
+            ? _vault.UnprotectValue(_account.PasswordEncrypted) ?? string.Empty
+            : string.Empty;
+        AccountNumber = _vault.UnprotectValue(_account.AccountNumberEncrypted) ?? string.Empty;
         Notes = _account.Notes;
     }
 
-    private async Task LoadCategoriesAsync()
+    public async Task LoadCategoriesAsync()
     {
         var categories = await _database.GetCategoriesAsync();
 

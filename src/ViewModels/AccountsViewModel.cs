@@ -12,6 +12,7 @@ public partial class AccountsViewModel : BaseViewModel
     private readonly AppDatabase _database;
     private readonly SessionService _session;
     private readonly DialogService _dialogs;
+    private readonly VaultService _vault;
 
     [ObservableProperty]
     private bool canEdit;
@@ -21,11 +22,12 @@ public partial class AccountsViewModel : BaseViewModel
 
     public ObservableCollection<AccountGroup> Groups { get; } = [];
 
-    public AccountsViewModel(AppDatabase database, SessionService session, DialogService dialogs)
+    public AccountsViewModel(AppDatabase database, SessionService session, DialogService dialogs, VaultService vault)
     {
         _database = database;
         _session = session;
         _dialogs = dialogs;
+        _vault = vault;
     }
 
     [RelayCommand]
@@ -42,7 +44,7 @@ public partial class AccountsViewModel : BaseViewModel
             return;
         }
 
-        await Shell.Current.GoToAsync($"accountedit?id={item.Id}");
+        await GuideNavigation.AccountDetailAsync(item.Id);
     }
 
     [RelayCommand]
@@ -53,13 +55,8 @@ public partial class AccountsViewModel : BaseViewModel
 
     private async Task LoadAsync()
     {
-        var user = _session.CurrentUser;
-        if (user == null)
-        {
-            return;
-        }
-
-        var accounts = await _database.GetAccountsAsync(user.Id);
+        CanEdit = _session.IsUnlocked && !_session.EditingLocked;
+        var accounts = await _database.GetAccountsAsync();
         var categories = await _database.GetCategoriesAsync();
         var grouped = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         Groups.Clear();
@@ -68,7 +65,7 @@ public partial class AccountsViewModel : BaseViewModel
         {
             var categoryItems = accounts
                 .Where(x => string.Equals(x.Category, category.Name, StringComparison.OrdinalIgnoreCase))
-                .OrderBy(x => x.AccountTitle)
+                .OrderBy(x => x.Title)
                 .Select(BuildItem)
                 .ToList();
 
@@ -79,7 +76,7 @@ public partial class AccountsViewModel : BaseViewModel
         var uncategorizedItems = accounts
             .Where(x => !grouped.Contains(x.Category))
             .OrderBy(x => x.Category)
-            .ThenBy(x => x.AccountTitle)
+            .ThenBy(x => x.Title)
             .Select(BuildItem)
             .ToList();
 
@@ -99,20 +96,22 @@ public partial class AccountsViewModel : BaseViewModel
             subtitleParts.Add(account.WebsiteUrl);
         }
 
-        if (!string.IsNullOrWhiteSpace(account.Username))
+        var username = _vault.UnprotectValue(account.UsernameEncrypted);
+        if (!string.IsNullOrWhiteSpace(username))
         {
-            subtitleParts.Add(account.Username);
+            subtitleParts.Add(username);
         }
 
-        if (!string.IsNullOrWhiteSpace(account.AccountNumber))
+        var accountNumber = _vault.UnprotectValue(account.AccountNumberEncrypted);
+        if (!string.IsNullOrWhiteSpace(accountNumber))
         {
-            subtitleParts.Add(account.AccountNumber);
+            subtitleParts.Add(accountNumber);
         }
 
         return new AccountListItem
         {
             Id = account.Id,
-            Title = account.AccountTitle,
+            Title = account.Title,
             Category = account.Category,
             Subtitle = subtitleParts.Count == 0 ? "Tap to open account details" : string.Join(" | ", subtitleParts),
             OpenCommand = OpenCommand

@@ -40,6 +40,10 @@ public partial class CategoriesViewModel : BaseViewModel
     // The "what is this account for?" box at the bottom of the page.
     [ObservableProperty] string newCategoryName;
 
+    // Where the page was opened from, for the way back.
+    [ObservableProperty] string parentTitle;
+    [ObservableProperty] bool parentPopup;
+
     public CategoriesViewModel(AppDatabase database, SessionService session, DialogService dialogs)
     {
         _database = database;
@@ -51,7 +55,7 @@ public partial class CategoriesViewModel : BaseViewModel
     [RelayCommand]
     async Task RefreshAsync()
     {
-        var rows = await _database.GetAllCategoriesAsync();
+        var rows = await _database.GetCategoriesAsync();
 
         // Rebuild the list the way Python draws the cards after an add/rename/delete.
         Categories.Clear();
@@ -62,7 +66,7 @@ public partial class CategoriesViewModel : BaseViewModel
     // True when another category (any but exceptId) already uses this name, case-insensitively.
     async Task<bool> IsNameTakenAsync(string name, int exceptId)
     {
-        var existing = await _database.GetAllCategoriesAsync();
+        var existing = await _database.GetCategoriesAsync();
         return existing.Any(category =>
             category.Id != exceptId
             && string.Equals(category.Name ?? "", name, StringComparison.OrdinalIgnoreCase));
@@ -88,10 +92,8 @@ public partial class CategoriesViewModel : BaseViewModel
 
         await _database.SaveCategoryAsync(new AccountCategory
         {
-            UserId = _session.Current.UserId,
             Name = name,
-            StartDate = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"),
-            IsStock = false,
+            SortOrder = Categories.Count,
         });
 
         NewCategoryName = "";
@@ -106,10 +108,10 @@ public partial class CategoriesViewModel : BaseViewModel
         // card or a null parameter.
         if (category == null || category.IsStock) return;
 
-        string newName = await _dialogs.PromptAsync(
+        string newName = await _dialogs.PromptTextAsync(
             "Rename Category",
             $"Rename \"{category.Name}\" to:",
-            initialValue: category.Name);
+            category.Name);
         if (newName == null) return;                     // cancelled
 
         // The prompt's text is passed on untrimmed. Acceptance rests only on the returned flag,
@@ -151,6 +153,6 @@ public partial class CategoriesViewModel : BaseViewModel
         if (ParentPopup)
             await Shell.Current.GoToAsync("..");
         else
-            await Shell.Current.GoToAsync($"///settings?ParentTitle={Uri.EscapeDataString(ParentTitle ?? "Settings")}");
+            await Shell.Current.GoToAsync($"//Settings?ParentTitle={Uri.EscapeDataString(ParentTitle ?? "Settings")}");
     }
 }

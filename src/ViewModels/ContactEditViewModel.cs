@@ -115,7 +115,7 @@ public partial class ContactEditViewModel : BaseViewModel
     async Task RefreshAsync()
     {
         _contact = await _database.GetContactAsync(ItemId);
-        PersonName = _contact.PersonName ?? "";
+        PersonName = _contact.Name ?? "";
         Relationship = _contact.Relationship ?? "";
         Notes = _contact.Notes;
         BackButtonText = AppConfig.IndexHistoryEnabled ? "Back to list" : "Back to Index";
@@ -205,7 +205,7 @@ public partial class ContactEditViewModel : BaseViewModel
 
         // These are written onto the record loaded in RefreshAsync, so Save needs that load to
         // have finished. Columns this page doesn't show keep their stored values.
-        _contact.PersonName = PersonName;
+        _contact.Name = PersonName;
         _contact.Relationship = Relationship;
         _contact.Phone = Phone;
         _contact.PhoneRegionCode = PhoneRegionCode;
@@ -219,7 +219,8 @@ public partial class ContactEditViewModel : BaseViewModel
     [RelayCommand]
     async Task EmailAsync()
     {
-        await _dialogs.ContactItemEditorAlertAsync(ItemId);
+        if (Email.Length > 0)
+            await Microsoft.Maui.ApplicationModel.Communication.Email.Default.ComposeAsync(new EmailMessage { To = [Email] });
     }
 
     [RelayCommand]

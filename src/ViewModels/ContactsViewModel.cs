@@ -29,7 +29,7 @@ public partial class ContactsViewModel : BaseViewModel
 
         // The region code is read once in the background. Until that load finishes, CallAsync
         // passes a null region code to the formatter.
-        Task.Run(async () => _phoneRegionCode = (await _database.GetSettingsAsync()).PhoneRegionCode);
+        Task.Run(async () => _phoneRegionCode = (await _database.GetProfileAsync()).PhoneRegionCode);
     }
 
     [RelayCommand]
@@ -89,7 +89,7 @@ public partial class ContactsViewModel : BaseViewModel
         {
             // Only FeatureNotSupportedException becomes an alert. Any other dialer error
             // propagates out of the command.
-            PhoneDialer.Default.Open(PhoneNumberFormatter.ToDialNumber(contact.PhoneNumber, _phoneRegionCode));
+            PhoneDialer.Default.Open(PhoneNumberFormatter.ToDialNumber(contact.Phone, _phoneRegionCode));
         }
         catch (FeatureNotSupportedException)
         {
@@ -117,6 +117,6 @@ public partial class ContactsViewModel : BaseViewModel
     /// </summary>
     private bool CanModify(PersonContact contact)
     {
-        return contact.IsCustom || _session.CurrentUser?.Role == UserRole.Admin;
+        return contact.IsCustom;
     }
 }

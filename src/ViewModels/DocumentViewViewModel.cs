@@ -72,7 +72,7 @@ public partial class DocumentViewViewModel : BaseViewModel
             // The entity is changed before the upsert, so after a failed save it still holds the
             // unsaved notes.
             _document.Notes = Notes;
-            await _database.GuideDocuments.UpsertAsync(_document);
+            await _database.SaveDocumentAsync(_document);
             await _dialogs.AlertAsync("Saved", "Your notes were saved.");
         }
         catch (Exception ex)
@@ -119,12 +119,7 @@ public partial class DocumentViewViewModel : BaseViewModel
             await _storage.DeleteAsync(_document);
             if (Shell.Current is not null)
             {
-                // The flag travels as the string "True", not a bool, so the dashboard must read it
-                // as text.
-                await Shell.Current.GoToAsync("///dashboard", new Dictionary<string, object>
-                {
-                    ["refresh"] = true.ToString()
-                });
+                await Shell.Current.GoToAsync("//Files");
             }
         }
         catch (Exception ex)
@@ -141,7 +136,7 @@ public partial class DocumentViewViewModel : BaseViewModel
             return Task.CompletedTask;
         }
 
-        return Shell.Current.GoToAsync("///dashboard");
+        return Shell.Current.GoToAsync("//Files");
     }
 
     private async Task LoadDocumentAsync()
@@ -149,7 +144,7 @@ public partial class DocumentViewViewModel : BaseViewModel
         try
         {
             IsRefreshing = true;
-            _document = await _database.GuideDocuments.GetAsync(ItemId);
+            _document = await _database.GetDocumentAsync(ItemId);
             if (_document is null)
             {
                 // An unknown id leaves _document null, so every command returns early and fields
@@ -159,18 +154,17 @@ public partial class DocumentViewViewModel : BaseViewModel
 
             DocumentTitle = string.IsNullOrWhiteSpace(_document.Title) ? "Document" : _document.Title;
             Kind = _document.Kind;
-            Body = _document.StudyMarkdown;
             Notes = _document.Notes;
             // Only custom papers and notes can be edited or removed; other kinds stay read-only.
             CanEdit = _document.Kind is GuideDocumentKind.CustomPaper or GuideDocumentKind.Note;
             CanRemove = _document.Kind is GuideDocumentKind.CustomPaper or GuideDocumentKind.Note;
 
             var preview = await _storage.PrepareAsync(_document);
-            // The preview shows only for a PDF preview that has a URI; otherwise PdfSource is
-            // cleared.
-            ShowPdf = preview.Kind == DocumentPreviewKind.Pdf && preview.PdfUri is not null;
-            PdfSource = ShowPdf && preview.PdfUri is not null
-                ? new UrlWebViewSource { Url = preview.PdfUri.AbsoluteUri }
+            // A PDF shows in the web view from its file; other kinds show the preview's text.
+            Body = preview.Text;
+            ShowPdf = preview.Kind == "PDF";
+            PdfSource = ShowPdf
+                ? new UrlWebViewSource { Url = new Uri(_document.StoragePath).AbsoluteUri }
                 : null;
         }
         catch (Exception ex)

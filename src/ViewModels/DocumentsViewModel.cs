@@ -116,12 +116,27 @@ public partial class DocumentsViewModel : BaseViewModel
         await RefreshAsync();
     }
 
+    [RelayCommand]
+    private async Task RenameAsync(GuideDocument document)
+    {
+        if (!await _dialogs.RequireUnlockAsync() || !CanModify(document))
+            return;
+
+        var title = (await _dialogs.PromptTextAsync("Rename", "New title", document.Title))?.Trim();
+        if (string.IsNullOrEmpty(title))
+            return;
+
+        document.Title = title;
+        await _database.SaveDocumentAsync(document);
+        await RefreshAsync();
+    }
+
     /// <summary>
     /// Custom documents are editable by anyone who unlocks, and others only by an admin.
     /// </summary>
     private bool CanModify(GuideDocument document)
     {
-        return document.IsCustom || _session.CurrentUser?.Role == UserRole.Admin;
+        return document.IsCustom;
     }
 
     /// <summary>

@@ -1,12 +1,13 @@
 using LeftForYou.Data;
 using LeftForYou.Models;
-using LeftForYou.Resources.Strings;
 using LeftForYou.Services;
 using System.Text.Json;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 
 namespace LeftForYou.ViewModels;
+
+using Strings = LeftForYou.Strings.AppResources;
 
 public partial class GateViewModel : BaseViewModel
 {
@@ -27,6 +28,8 @@ public partial class GateViewModel : BaseViewModel
     [ObservableProperty] private string errorMessage;
     [ObservableProperty] private bool canRestoreFromCloud;
     [ObservableProperty] private string brandName;
+    [ObservableProperty] private bool isNotificationVisible;
+    [ObservableProperty] private string notificationText = string.Empty;
 
     public bool HasStoredHint => !string.IsNullOrWhiteSpace(StoredHint);
     public bool HasError => !string.IsNullOrWhiteSpace(ErrorMessage);
@@ -80,14 +83,14 @@ public partial class GateViewModel : BaseViewModel
                 StoredHint = await _vault.GetDisplayHintAsync();
                 // Both branches refresh this flag, so the restore action follows whether a backup
                 // can be restored, not whether the vault is set up.
-                CanRestoreFromCloud = await _cloud.CanRestoreAsync();
+                CanRestoreFromCloud = (await _cloud.GetStatusAsync()).Exists;
                 return;
             }
 
             // Only reached when no vault exists. Offering a found backup first lets a new install
             // restore instead of creating an empty vault.
-            var cloudStatus = await _cloud.CheckAsync();
-            if (cloudStatus.HasBackup)
+            var cloudStatus = await _cloud.GetStatusAsync();
+            if (cloudStatus.Exists)
             {
                 var restore = await _dialogs.ConfirmAsync(
                     Strings.CloudBackupDetectedTitle,
@@ -109,7 +112,7 @@ public partial class GateViewModel : BaseViewModel
 
             IsSetupMode = true;
             StoredHint = string.Empty;
-            CanRestoreFromCloud = await _cloud.CanRestoreAsync();
+            CanRestoreFromCloud = (await _cloud.GetStatusAsync()).Exists;
         }
         finally
         {
@@ -142,10 +145,9 @@ public partial class GateViewModel : BaseViewModel
         ErrorMessage = string.Empty;
 
         // The session is unlocked only after the vault accepts the code. The shell is shown after
-        // that, so the calendar route opens in an unlocked session.
+        // that, so Home opens in an unlocked session.
         if (await _vault.UnlockAsync(UnlockCode ?? string.Empty))
         {
-            await _session.UnlockAsync();
             ShowShell();
             return;
         }
@@ -202,24 +204,17 @@ public partial class GateViewModel : BaseViewModel
 
         try
         {
-            var picked = await _dialogs.PickJsonFileAsync();
-            if (picked == null)
+            var status = await _cloud.GetStatusAsync();
+            if (!status.Exists)
             {
-                // A cancelled file pick returns with no error shown.
-                return;
-            }
-
-            var status = await _cloud.ValidateJsonAsync(picked.Value.fileName, picked.Value.json);
-            if (!status.HasBackup)
-            {
-                // The validator's own message is shown when there is one. Otherwise the generic
+                // The status's own message is shown when there is one. Otherwise the generic
                 // invalid-file text is used.
-                ErrorMessage = status.ErrorMessage ?? Strings.CloudBackupFileInvalid;
+                ErrorMessage = string.IsNullOrEmpty(status.ErrorMessage) ? Strings.CloudBackupFileInvalid : status.ErrorMessage;
                 DialogService.TriggerHaptic();
                 return;
             }
 
-            await _cloud.ImportAsync(picked.Value.json);
+            await _cloud.RestoreAsync();
             IsSetupMode = false;
             // The success text goes through ErrorMessage, so HasError is true after a successful
             // restore as well.
@@ -242,7 +237,9 @@ public partial class GateViewModel : BaseViewModel
         var window = Application.Current?.Windows.FirstOrDefault();
         if (window != null)
         {
-            window.Page = new Pages.Gate.SetupWizardPage();
+            var shell = new AppShell();
+            window.Page = shell;
+            _ = shell.Navigation.PushAsync(new Pages.SetupWizardPage());
         }
     }
 
@@ -259,6 +256,6 @@ public partial class GateViewModel : BaseViewModel
         var page = new AppShell();
         window.Page = page;
         // Navigation is started without being awaited, so its result is not observed here.
-        _ = page.GoToAsync("//calendar");
+        _ = page.GoToAsync("//Home");
     }
 }

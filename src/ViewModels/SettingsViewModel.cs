@@ -65,9 +65,9 @@ public partial class SettingsViewModel : BaseViewModel
     public string InstallIdHelpText =>
         "每台设备都会自动生成一个唯一码，用来隔离不同安装的本地数据和云端备份；你可以直接改写并保存成更好记的标识，比如\u201c我自己的 iPhone\u201d。注意：改短码不会让本机之前写入的便签串到新名字下面，切换时会保留旧数据。";
 
-    public string CloudBackupHelpText => string.IsNullOrWhiteSpace(_cloud.WorkerUrl)
+    public string CloudBackupHelpText => AppConfig.ApiBaseAddress is null
         ? "暂未配置云端 Worker。"
-        : $"云端 Worker：{_cloud.WorkerUrl}";
+        : $"云端 Worker：{AppConfig.ApiBaseAddress}";
 
     /// <summary>
     /// Raises _applyingInstallId around the write so a change handler reacting to InstallIdText can
@@ -76,7 +76,7 @@ public partial class SettingsViewModel : BaseViewModel
     private void WriteInstallIdToBox()
     {
         _applyingInstallId = true;
-        InstallIdText = _session.InstallId;
+        InstallIdText = _cloud.InstallIdText;
         _applyingInstallId = false;
     }
 
@@ -123,12 +123,13 @@ public partial class SettingsViewModel : BaseViewModel
     [ObservableProperty]
     private string cloudStatusText = string.Empty;
 
-    partial void OnWelcomeTitleChanged(string value) => UpdateBrandTitle();
+    partial void OnWelcomeTitleChanged(string value) => _brand.ApplyToChrome();
 
     private static void ShowGate()
     {
-        var gate = Application.Current?.Windows.FirstOrDefault()?.Page as AppGate;
-        gate?.ShowGate();
+        var window = Application.Current?.Windows.FirstOrDefault();
+        if (window != null)
+            window.Page = new Pages.GatePage();
     }
 
     [RelayCommand]
@@ -149,7 +150,7 @@ public partial class SettingsViewModel : BaseViewModel
         // the current one.
         OnPropertyChanged(nameof(EditingLockButtonText));
         _loadingSettings = false;
-        _brand.UpdateBrand(profile);
+        _brand.ApplyToChrome();
 
         _loadingInstallId = true;
         WriteInstallIdToBox();
@@ -178,7 +179,7 @@ public partial class SettingsViewModel : BaseViewModel
         var requested = (InstallIdText ?? string.Empty).Trim();
         // Ordinal match after trimming: an unchanged or whitespace-padded entry only resets the
         // box to the stored identifier and makes no service call.
-        if (string.Equals(requested, _session.InstallId, StringComparison.Ordinal))
+        if (string.Equals(requested, _cloud.InstallIdText, StringComparison.Ordinal))
         {
             WriteInstallIdToBox();
             return;
@@ -190,14 +191,14 @@ public partial class SettingsViewModel : BaseViewModel
             // The service may apply a different identifier than requested; the message below
             // branches on that, and the box is rewritten from the session so it shows what was
             // actually applied.
-            var applied = await _session.RenameOrDuplicateInstallAsync(requested);
+            if (Guid.TryParse(requested, out var id))
+                _cloud.AdoptInstallId(id);
+            var applied = _cloud.InstallIdText;
             WriteInstallIdToBox();
             // After an identifier switch the screen is gated again when an unlock gate exists;
             // otherwise the vault is marked unlocked so the app stays usable.
-            if (_vault.IsGateConfigured)
+            if (await _vault.IsSetupAsync())
                 ShowGate();
-            else
-                _vault.MarkUnlocked();
 
             await _dialogs.AlertAsync(
                 "本机标识已保存",
@@ -215,8 +216,8 @@ public partial class SettingsViewModel : BaseViewModel
     [RelayCommand]
     private async Task CopyInstallIdAsync()
     {
-        await Clipboard.Default.SetTextAsync(_session.InstallId);
-        await _dialogs.AlertAsync("安装识别码已复制", _session.InstallId);
+        await Clipboard.Default.SetTextAsync(_cloud.InstallIdText);
+        await _dialogs.AlertAsync("安装识别码已复制", _cloud.InstallIdText);
     }
 
     [RelayCommand]
@@ -225,7 +226,17 @@ public partial class SettingsViewModel : BaseViewModel
         BusyCount += 1;
         try
         {
-            var ok = await _cloud.BackupTodayAsync(onlyIfChanged: false);
+            string? error = null;
+            try
+            {
+                await _cloud.BackupAsync();
+            }
+            catch (Exception ex)
+            {
+                error = WorkflowErrorDisplay.FromException(ex);
+            }
+
+            var ok = error is null;
             if (ok)
             {
                 await RefreshCloudStateAsync();
@@ -233,7 +244,7 @@ public partial class SettingsViewModel : BaseViewModel
             }
             else
             {
-                await _dialogs.AlertAsync("云端保险", _cloud.BannerText ?? "小满这次没把云端备份送上去～");
+                await _dialogs.AlertAsync("云端保险", error ?? "小满这次没把云端备份送上去～");
             }
         }
         finally
@@ -248,7 +259,7 @@ public partial class SettingsViewModel : BaseViewModel
         // Refreshes remote state first so the decision uses the current cloud listing, not a value
         // cached from an earlier refresh.
         await RefreshCloudStateAsync();
-        if (!_cloud.HasRemoteBackup)
+        if (!HasRemoteBackup)
         {
             await _dialogs.AlertAsync("恢复云端保险", "这台设备云端暂时还没有备份文件～");
             return;
@@ -264,7 +275,17 @@ public partial class SettingsViewModel : BaseViewModel
         BusyCount += 1;
         try
         {
-            var result = await _cloud.RestoreRemoteVaultAsync();
+            (bool ok, string? message) result;
+            try
+            {
+                await _cloud.RestoreAsync();
+                result = (true, CloudStatusText);
+            }
+            catch (Exception ex)
+            {
+                result = (false, WorkflowErrorDisplay.FromException(ex));
+            }
+
             if (result.ok)
             {
                 // A restore replaces the local database, so every bound field is reloaded from the
@@ -309,16 +330,12 @@ public partial class SettingsViewModel : BaseViewModel
             // The profile is read again after clearing, and the vault is re-keyed from whatever
             // unlock code it now holds.
             await _vault.ApplyUnlockCodeAsync(profile.UnlockCode);
-            // Marked pending and settings reloaded so the cloud service sees the erased state
-            // instead of its cached one.
-            _cloud.MarkLocalBackupPending();
-            await _cloud.ReloadSettingsAsync();
 
             await _dialogs.AlertAsync(
                 "已清除本机内容",
                 "本机现在是一份空白攻略，小满已锁定保存区。首次 Airdrop 随包的小抽屉也会在下次启动时被删除；若想迁移到新设备，请先点「上传到云端保险」或「备份到手机」。");
 
-            if (_vault.IsGateConfigured)
+            if (await _vault.IsSetupAsync())
                 ShowGate();
         }
         finally
@@ -353,16 +370,7 @@ public partial class SettingsViewModel : BaseViewModel
                 await _dialogs.AlertAsync("暗码太短啦", "再长一点点～");
                 return;
             }
-            // The new code is put on the profile before the promo-card question, so declining
-            // still changes the code.
             profile.UnlockCode = code;
-            var choice = await _dialogs.ConfirmAsync(
-                "已设置新暗码",
-                "锁住馆里的大门，把那个可以给出去的「解锁优惠卡片」也一起换掉吗？",
-                "一起更换",
-                "只改门锁");
-            if (choice)
-                _vault.RotatePromoCard();
         }
 
         profile.RecipientName = RecipientName.Trim();
@@ -374,7 +382,7 @@ public partial class SettingsViewModel : BaseViewModel
         profile.EditingLocked = EditingLocked;
         profile.UpdatedAt = now;
         await _database.SaveProfileAsync(profile);
-        _brand.UpdateBrand(profile);
+        _brand.ApplyToChrome();
 
         // The boxes are cleared and the vault re-keyed only after the profile is saved, so the
         // vault never uses a code that was not stored.
@@ -385,8 +393,6 @@ public partial class SettingsViewModel : BaseViewModel
             await _vault.ApplyUnlockCodeAsync(profile.UnlockCode);
         }
 
-        _cloud.MarkLocalBackupPending();
-        await _cloud.ReloadSettingsAsync();
         await RefreshCloudStateAsync();
 
         await _dialogs.AlertAsync("收藏", "已经悄悄存好啦～");
@@ -396,6 +402,7 @@ public partial class SettingsViewModel : BaseViewModel
     private async Task ToggleEditingLockAsync()
     {
         EditingLocked = !EditingLocked;
+        _session.EditingLocked = EditingLocked;
         // Saves through the lighter path: no code handling, no UpdatedAt stamp, no cloud pending
         // mark and no confirmation alert.
         await SaveProfileOnlyAsync();
@@ -422,7 +429,31 @@ public partial class SettingsViewModel : BaseViewModel
         profile.PhoneRegionCode = PhoneRegionCatalog.ResolveOrDefault(SelectedPhoneRegionName).Code;
         profile.EditingLocked = EditingLocked;
         await _database.SaveProfileAsync(profile);
-        _brand.UpdateBrand(profile);
+        _brand.ApplyToChrome();
+    }
+
+    /// <summary>How many cloud or install-id tasks are running; the buttons are disabled meanwhile.</summary>
+    private int BusyCount
+    {
+        get => _busyCount;
+        set
+        {
+            _busyCount = value;
+            IsBusy = value > 0;
+        }
+    }
+
+    private int _busyCount;
+
+    private void SaveSettingsSoon() => _ = SaveProfileOnlyAsync();
+
+    private async Task RefreshCloudStateAsync()
+    {
+        var status = await _cloud.GetStatusAsync();
+        HasRemoteBackup = status.Exists;
+        CloudStatusText = status.Exists
+            ? $"Last backup: {status.UpdatedUtc?.ToLocalTime():g}"
+            : string.IsNullOrEmpty(status.ErrorMessage) ? "No backup yet." : status.ErrorMessage;
     }
 
     [RelayCommand]

@@ -116,7 +116,7 @@ public partial class SetupWizardViewModel : BaseViewModel
     public string ProgressText
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        get => (ShowStepNav ? $"Step {Step} of 7 — " : string.Empty) + _brand.BrandName;
+        get => (ShowStepNav ? $"Step {Step} of 7 — " : string.Empty) + _brand.DisplayName;
     }
 
     public string NextButtonText
@@ -240,6 +240,56 @@ public partial class SetupWizardViewModel : BaseViewModel
     [ObservableProperty]
     private string internetWebsite;
 
+    /// <summary>Raised when the user leaves the done step; the page closes the wizard.</summary>
+    public event Action? WizardFinished;
+
+    public string PrivacyNoUploadText =>
+        "Everything you enter stays on this device, and the logins are encrypted with your access code. Nothing is uploaded unless you back up to the cloud yourself.";
+
+    public string EmailWhyText =>
+        "Your email is the key to most other accounts: with it, password resets and bills can be reached.";
+
+    public string PhoneWhyText =>
+        "Codes to sign in often arrive on your phone, so its unlock PIN matters.";
+
+    public string AuthenticatorWhyText =>
+        "An authenticator app makes the sign-in codes for some accounts.";
+
+    public string AuthenticatorHowText =>
+        "Write down which app it is, on which device, and how to open it.";
+
+    /// <summary>The recipient's name for the utilities' titles, or the default when none was given.</summary>
+    private string WizardRecipient => string.IsNullOrWhiteSpace(RecipientName) ? "my loved one" : RecipientName.Trim();
+
+    private async Task<int> GetNextSortOrderAsync(string category) =>
+        (await _database.GetResourcesAsync(category)).Select(a => a.SortOrder).DefaultIfEmpty(-1).Max() + 1;
+
+    /// <summary>
+    /// Saves one of the wizard's logins as an account: the one with that key id or credential page
+    /// when there is one, else a new one in the page's category. The secrets are encrypted with the
+    /// session's key; blank fields leave what was stored.
+    /// </summary>
+    private async Task SaveCredentialAsync(string credentialPage, string title, string? website, string? username,
+        string? password, string? notes, bool isScrambled, int? passwordKeyId, int? sortOrder = null)
+    {
+        var accounts = await _database.GetAccountsAsync();
+        var account = accounts.FirstOrDefault(a => passwordKeyId is not null && a.Id == passwordKeyId)
+            ?? accounts.FirstOrDefault(a => a.CredentialPage == credentialPage)
+            ?? new AccountEntry { CredentialPage = credentialPage, Category = CredentialPages.CategoryOf(credentialPage) };
+        account.Title = title;
+        if (!string.IsNullOrWhiteSpace(website))
+            account.WebsiteUrl = website.Trim();
+        if (!string.IsNullOrWhiteSpace(username))
+            account.UsernameEncrypted = _vault.ProtectValue(username.Trim());
+        if (!string.IsNullOrWhiteSpace(password))
+            account.PasswordEncrypted = _vault.ProtectValue(password.Trim());
+        if (!string.IsNullOrWhiteSpace(notes))
+            account.Notes = notes.Trim();
+        if (sortOrder is not null)
+            account.SortOrder = sortOrder.Value;
+        await _database.SaveAccountAsync(account);
+    }
+
     public SetupWizardViewModel(AppDatabase database, VaultService vault, DataBackupService backup, BrandService brand)
     {
         _database = database;
@@ -264,7 +314,7 @@ public partial class SetupWizardViewModel : BaseViewModel
         profile.SetupWizardCompleted = true;
         await _database.SaveProfileAsync(profile);
         await _backup.ExportBackupAsync();
-        await Shell.Current.GoToAsync("//vault");
+        await Shell.Current.GoToAsync("//Home");
     }
 
     [RelayCommand]
@@ -332,7 +382,7 @@ public partial class SetupWizardViewModel : BaseViewModel
                     break;
 
                 case DoneStep:
-                    await Shell.Current.GoToAsync("//vault");
+                    WizardFinished?.Invoke();
                     break;
             }
         }
@@ -386,9 +436,9 @@ public partial class SetupWizardViewModel : BaseViewModel
     {
         const string title = "Email and online accounts";
         var category = await _database.GetOrCreateCategoryAsync(DocumentCategories.EmailAccounts, title, sortOrder);
-        if (category.Title != title)
+        if (category.Name != title)
         {
-            category.Title = title;
+            category.Name = title;
             await _database.SaveCategoryAsync(category);
         }
 
@@ -552,7 +602,7 @@ public partial class SetupWizardViewModel : BaseViewModel
         return item?.SortOrder;
     }
 
-    private async Task<ResourceItem?> GetWizardItemAsync(string category, string title)
+    private async Task<AccountEntry?> GetWizardItemAsync(string category, string title)
     {
         foreach (var item in await _database.GetResourcesAsync(category))
         {

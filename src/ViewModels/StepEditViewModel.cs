@@ -55,7 +55,7 @@ public partial class StepEditViewModel : BaseViewModel
         Title = value == 0 ? "Add step" : "Edit step";
     }
 
-    protected override async Task LoadAsync()
+    public override async Task LoadAsync()
     {
         if (ItemId == 0)
         {
@@ -86,6 +86,15 @@ public partial class StepEditViewModel : BaseViewModel
         await LoadLinkChoicesAsync();
     }
 
+    /// <summary>Reads the step when none is loaded yet, and the pickers' accounts and contacts.</summary>
+    public async Task LoadLinkPickersAsync()
+    {
+        if (_step is null)
+            await LoadAsync();
+        else
+            await LoadLinkChoicesAsync();
+    }
+
     private async Task LoadLinkChoicesAsync()
     {
         if (_step is null)
@@ -97,10 +106,10 @@ public partial class StepEditViewModel : BaseViewModel
         Accounts.Clear();
         Contacts.Clear();
 
-        foreach (var account in await _database.GetAccountEntriesAsync(_step.TabId))
+        foreach (var account in await _database.GetAccountsAsync())
             Accounts.Add(new GuideLinkPickItem { Id = account.Id, Title = account.Title });
 
-        foreach (var contact in await _database.GetPersonContactsAsync(_step.TabId))
+        foreach (var contact in await _database.GetContactsAsync())
             Contacts.Add(new GuideLinkPickItem { Id = contact.Id, Title = contact.Name });
 
         HasAccounts = Accounts.Count > 0;
@@ -144,10 +153,10 @@ public partial class StepEditViewModel : BaseViewModel
         }
 
         // A "]]" inside a title would end the shortcode early. Splitting it keeps the token whole,
-        // so "A]]B" becomes "[[account:A] ]B]]".
+        // so "A]]B" becomes "[[account::A] ]B]]".
         var label = (selected.Title ?? string.Empty).Replace("]]", "] ]");
 
-        var shortcode = $"[[{(kind == StepLinkKind.Account ? "account" : "contact")}:{label}]]";
+        var shortcode = $"[[{(kind == StepLinkKind.Account ? "account" : "contact")}::{label}]]";
         var current = Body ?? string.Empty;
         // A newline is added only when the body has text that does not already end in one, so each
         // inserted link starts its own line.

@@ -27,11 +27,11 @@ public partial class StepsViewModel : BaseViewModel
         Title = "Procedures";
     }
 
-    protected override async Task LoadAsync()
+    public override async Task LoadAsync()
     {
         // The session is checked again on every load. Edit, Add and Delete each return early while
         // this is false.
-        CanEdit = _session.CurrentAccount?.CanEdit == true;
+        CanEdit = _session.IsUnlocked && !_session.EditingLocked;
 
         Steps.Clear();
         foreach (var step in await _database.GetGuideStepsAsync())
@@ -66,10 +66,10 @@ public partial class StepsViewModel : BaseViewModel
         // Pass the step id directly as a query parameter.
         return Services.NavigationPersistence.NavigateToAsync(
             Shell.Current.GoToAsync,
-            nameof(Views.StepEditPage),
+            nameof(Pages.StepEditPage),
             new Dictionary<string, object>
             {
-                [nameof(StepEditViewModel.ItemId)] = step.Id
+                ["id"] = step.Id
             });
     }
 
@@ -92,10 +92,10 @@ public partial class StepsViewModel : BaseViewModel
         // draft step.
         return Services.NavigationPersistence.NavigateToAsync(
             Shell.Current.GoToAsync,
-            nameof(Views.StepEditPage),
+            nameof(Pages.StepEditPage),
             new Dictionary<string, object>
             {
-                [nameof(StepEditViewModel.ItemId)] = 0
+                ["id"] = 0
             });
     }
 
