@@ -22,7 +22,7 @@ public static class AppConfig
     public const bool IndexHistoryEnabled = true;
 
     public static Uri? ApiBaseAddress =>
-        Uri.TryCreate(Environment.GetEnvironmentVariable(ApiBaseAddressVariable)?.TrimEnd('/') + "/", UriKind.Absolute, out var uri)
+        Uri.TryCreate(Environment.GetEnvironmentVariable(ApiBaseAddressVariable)?.TrimEnd('/') + "/", UriKind.Absolute, out var uri) && !uri.IsFile
             ? uri
             : null;
 }

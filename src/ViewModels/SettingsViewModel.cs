@@ -370,6 +370,8 @@ public partial class SettingsViewModel : BaseViewModel
                 await _dialogs.AlertAsync("暗码太短啦", "再长一点点～");
                 return;
             }
+            // The new code wraps the session's key, which a locked session no longer holds.
+            if (!await _dialogs.RequireUnlockAsync()) return;
             profile.UnlockCode = code;
         }
 
@@ -401,6 +403,8 @@ public partial class SettingsViewModel : BaseViewModel
     [RelayCommand]
     private async Task ToggleEditingLockAsync()
     {
+        // Locking drops the session's key, so unlocking asks for the code again.
+        if (EditingLocked && !await _dialogs.RequireUnlockAsync()) return;
         EditingLocked = !EditingLocked;
         _session.EditingLocked = EditingLocked;
         // Saves through the lighter path: no code handling, no UpdatedAt stamp, no cloud pending
