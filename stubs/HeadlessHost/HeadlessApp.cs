@@ -123,10 +123,13 @@ public sealed class HeadlessApp : IDisposable
     void WaitIdle()
     {
         deadline = Environment.TickCount64 + 5000;
+        long pool = -1, poolChanged = 0;
         while (Environment.TickCount64 < deadline)
         {
             Thread.Sleep(10);
-            if (ui.IsIdle(150) && !ui.Invoke(Sync)) return;
+            if (ThreadPool.CompletedWorkItemCount != pool || ThreadPool.PendingWorkItemCount > 0)
+                (pool, poolChanged) = (ThreadPool.CompletedWorkItemCount, Environment.TickCount64);
+            if (ui.IsIdle(150) && Environment.TickCount64 - poolChanged >= 150 && !ui.Invoke(Sync)) return;
         }
     }
 
