@@ -180,7 +180,7 @@ public sealed class HeadlessApp : IDisposable
             case "show":
                 var page = Root is { } r ? Leaf(r) : null;
                 if (page == null) { Print("== (no page)"); break; }
-                var rtl = ((IView)page).FlowDirection == Microsoft.Maui.FlowDirection.RightToLeft ? ", RTL" : "";
+                var rtl = ((IVisualElementController)page).EffectiveFlowDirection.HasFlag(EffectiveFlowDirection.RightToLeft) ? ", RTL" : "";
                 Print($"== {page.Title} ({page.GetType().Name}{rtl})");
                 var n = 0;
                 foreach (var item in Screen()) Print($"[{++n}] {item.Line}");
