@@ -129,7 +129,15 @@ public sealed class HeadlessApp : IDisposable
             Thread.Sleep(10);
             if (ThreadPool.CompletedWorkItemCount != pool || ThreadPool.PendingWorkItemCount > 0)
                 (pool, poolChanged) = (ThreadPool.CompletedWorkItemCount, Environment.TickCount64);
-            if (ui.IsIdle(150) && Environment.TickCount64 - poolChanged >= 150 && !ui.Invoke(Sync)) return;
+            try
+            {
+                if (ui.IsIdle(150) && Environment.TickCount64 - poolChanged >= 150 && !ui.Invoke(Sync)) return;
+            }
+            catch (Exception e)
+            {
+                Print("ERROR " + Describe(e));
+                return;
+            }
         }
     }
 
