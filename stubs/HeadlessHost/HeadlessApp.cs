@@ -22,7 +22,7 @@ public sealed class HeadlessApp : IDisposable
     readonly TextWriter? live;
     readonly Func<string?>? ask;
     readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> itemViews = new();
-    readonly ConditionalWeakTable<object, View> extras = new();
+    readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> extras = new();
     readonly MauiContext context = null!;
     long deadline;
     Page? shown;
@@ -309,7 +309,9 @@ public sealed class HeadlessApp : IDisposable
             if (v.Parent == null) iv.AddLogicalChild(v);
             return v;
         }
-        return extras.GetValue(value ?? template!, _ => Make(iv, template, value));
+        var made = extras.GetValue(iv, _ => new());
+        if (!made.TryGetValue(value ?? template!, out var view)) made[value ?? template!] = view = Make(iv, template, value);
+        return view;
     }
 
     static View Make(ItemsView iv, DataTemplate? template, object? item)
