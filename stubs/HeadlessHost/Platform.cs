@@ -103,8 +103,14 @@ sealed class HeadlessHandlers : IMauiHandlersFactory
     public IMauiHandlersCollection GetCollection() => throw new NotSupportedException();
     public object? GetService(Type type) => GetHandler(type);
 
-    sealed class ViewStub() : ViewHandler<IView, object>(new PropertyMapper<IView, ViewStub>(), new CommandMapper<IView, ViewStub>())
+    sealed class ViewStub() : ViewHandler<IView, object>(new PropertyMapper<IView, ViewStub>(), Commands)
     {
+        // A navigation page's push or pop is done as soon as it is asked for.
+        static readonly CommandMapper<IView, ViewStub> Commands = new()
+        {
+            ["RequestNavigation"] = (h, v, a) => ((IStackNavigation)v).NavigationFinished(((NavigationRequest)a!).NavigationStack),
+        };
+
         protected override object CreatePlatformView() => new();
     }
 
