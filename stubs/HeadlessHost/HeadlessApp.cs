@@ -62,6 +62,7 @@ public sealed class HeadlessApp : IDisposable
     public string Run(string command)
     {
         Print("> " + command);
+        poolBaseline = BusyPoolThreads();
         try { ui.Invoke(() => Do(command.Trim().Split(' ', 3))); }
         catch (Exception e) { Print("ERROR " + Describe(e)); }
         WaitIdle();
@@ -120,15 +121,25 @@ public sealed class HeadlessApp : IDisposable
     }
 
     /// <summary>Waits until the UI thread had nothing to do for a while (at most a few seconds), keeping the shown page live.</summary>
+    int poolBaseline = BusyPoolThreads();
+
+    static int BusyPoolThreads()
+    {
+        ThreadPool.GetMaxThreads(out var max, out _);
+        ThreadPool.GetAvailableThreads(out var available, out _);
+        return max - available;
+    }
+
     void WaitIdle()
     {
         deadline = Environment.TickCount64 + 5000;
-        long pool = -1, poolChanged = 0;
+        long poolChanged = 0;
         while (Environment.TickCount64 < deadline)
         {
             Thread.Sleep(10);
-            if (ThreadPool.CompletedWorkItemCount != pool || ThreadPool.PendingWorkItemCount > 0)
-                (pool, poolChanged) = (ThreadPool.CompletedWorkItemCount, Environment.TickCount64);
+            // Pool threads busy beyond those busy before the command (a test runner's own) are the app's work.
+            if (BusyPoolThreads() > poolBaseline || ThreadPool.PendingWorkItemCount > 0)
+                poolChanged = Environment.TickCount64;
             try
             {
                 if (ui.IsIdle(150) && Environment.TickCount64 - poolChanged >= 150 && !ui.Invoke(Sync)) return;

@@ -1,2 +1,5 @@
+global using Microsoft.Maui.Controls;
+global using Xunit;
+
 // MAUI and the Essentials keep static state, so one app runs at a time.
-[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
