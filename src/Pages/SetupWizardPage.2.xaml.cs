@@ -25,11 +25,28 @@ public partial class SetupWizardPage : ContentPage
 
     private void InitializeComponent()
     {
-        var startButton = new Button();
+        var startButton = new Button { Text = "Start" };
         startButton.SetBinding(Button.CommandProperty, nameof(SetupWizardViewModel.StartWizardCommand));
 
-        var skipButton = new Button();
+        var skipButton = new Button { Text = "Skip setup" };
         skipButton.SetBinding(Button.CommandProperty, nameof(SetupWizardViewModel.SkipWizardCommand));
+
+        var backButton = new Button { Text = "Back" };
+        backButton.SetBinding(Button.CommandProperty, nameof(SetupWizardViewModel.BackCommand));
+        backButton.SetBinding(VisualElement.IsVisibleProperty, nameof(SetupWizardViewModel.ShowBack));
+
+        var nextButton = new Button();
+        nextButton.SetBinding(Button.TextProperty, nameof(SetupWizardViewModel.NextButtonText));
+        nextButton.SetBinding(Button.CommandProperty, nameof(SetupWizardViewModel.NextCommand));
+        nextButton.SetBinding(VisualElement.IsVisibleProperty, nameof(SetupWizardViewModel.ShowStepNav));
+
+        var skipStepButton = new Button { Text = "Skip" };
+        skipStepButton.SetBinding(Button.CommandProperty, nameof(SetupWizardViewModel.SkipRemainingCommand));
+        skipStepButton.SetBinding(VisualElement.IsVisibleProperty, nameof(SetupWizardViewModel.ShowSkipRemaining));
+
+        // Next on the done step raises WizardFinished.
+        var finishButton = new Button { Text = "Go to Home" };
+        finishButton.SetBinding(Button.CommandProperty, nameof(SetupWizardViewModel.NextCommand));
 
         Content = new ScrollView
         {
@@ -38,6 +55,7 @@ public partial class SetupWizardPage : ContentPage
                 BoundLabel(nameof(SetupWizardViewModel.ProgressText)),
 
                 Step(nameof(SetupWizardViewModel.IsChoiceStep),
+                    new Label { Text = "Set up your guide now, or skip and fill it in later." },
                     startButton,
                     skipButton),
 
@@ -45,45 +63,57 @@ public partial class SetupWizardPage : ContentPage
                     BoundLabel(nameof(SetupWizardViewModel.PrivacyNoUploadText))),
 
                 Step(nameof(SetupWizardViewModel.IsNamesStep),
-                    BoundEntry(nameof(SetupWizardViewModel.RecipientName)),
-                    BoundEntry(nameof(SetupWizardViewModel.AuthorName))),
+                    BoundEntry(nameof(SetupWizardViewModel.RecipientName), "Who is this guide for?"),
+                    BoundEntry(nameof(SetupWizardViewModel.AuthorName), "Your name")),
 
                 Step(nameof(SetupWizardViewModel.IsEmailStep),
                     BoundLabel(nameof(SetupWizardViewModel.EmailWhyText)),
-                    BoundEntry(nameof(SetupWizardViewModel.EmailAddress)),
-                    BoundEntry(nameof(SetupWizardViewModel.EmailPassword)),
-                    BoundEntry(nameof(SetupWizardViewModel.EmailWebsite)),
-                    BoundEntry(nameof(SetupWizardViewModel.EmailAccessNotes))),
+                    BoundEntry(nameof(SetupWizardViewModel.EmailAddress), "Email address"),
+                    BoundEntry(nameof(SetupWizardViewModel.EmailPassword), "Email password"),
+                    BoundEntry(nameof(SetupWizardViewModel.EmailWebsite), "Email website"),
+                    BoundEntry(nameof(SetupWizardViewModel.EmailAccessNotes), "How to get in (notes)")),
 
                 Step(nameof(SetupWizardViewModel.IsPhoneStep),
                     BoundLabel(nameof(SetupWizardViewModel.PhoneWhyText)),
-                    BoundEntry(nameof(SetupWizardViewModel.PhoneDeviceName)),
-                    BoundEntry(nameof(SetupWizardViewModel.PhonePin)),
-                    BoundEntry(nameof(SetupWizardViewModel.PhoneAccessNotes))),
+                    BoundEntry(nameof(SetupWizardViewModel.PhoneDeviceName), "Phone (which device)"),
+                    BoundEntry(nameof(SetupWizardViewModel.PhonePin), "Phone unlock PIN"),
+                    BoundEntry(nameof(SetupWizardViewModel.PhoneAccessNotes), "How to get in (notes)")),
 
                 Step(nameof(SetupWizardViewModel.IsAuthenticatorStep),
                     BoundLabel(nameof(SetupWizardViewModel.AuthenticatorWhyText)),
                     BoundLabel(nameof(SetupWizardViewModel.AuthenticatorHowText)),
-                    BoundEntry(nameof(SetupWizardViewModel.AuthenticatorAppName)),
-                    BoundEntry(nameof(SetupWizardViewModel.AuthenticatorDevice)),
-                    BoundEntry(nameof(SetupWizardViewModel.AuthenticatorPin)),
-                    BoundEntry(nameof(SetupWizardViewModel.AuthenticatorAccessNotes))),
+                    BoundEntry(nameof(SetupWizardViewModel.AuthenticatorAppName), "Authenticator app"),
+                    BoundEntry(nameof(SetupWizardViewModel.AuthenticatorDevice), "Device it is on"),
+                    BoundEntry(nameof(SetupWizardViewModel.AuthenticatorPin), "Its PIN"),
+                    BoundEntry(nameof(SetupWizardViewModel.AuthenticatorAccessNotes), "How to get in (notes)")),
 
                 Step(nameof(SetupWizardViewModel.IsBankStep),
-                    BoundEntry(nameof(SetupWizardViewModel.BankName)),
-                    BoundEntry(nameof(SetupWizardViewModel.BankAccountNumber)),
-                    BoundEntry(nameof(SetupWizardViewModel.BankUsername)),
-                    BoundEntry(nameof(SetupWizardViewModel.BankPassword)),
-                    BoundEntry(nameof(SetupWizardViewModel.BankWebsite)),
-                    BoundEntry(nameof(SetupWizardViewModel.BankAccessNotes))),
+                    BoundEntry(nameof(SetupWizardViewModel.BankName), "Bank name"),
+                    BoundEntry(nameof(SetupWizardViewModel.BankAccountNumber), "Account number"),
+                    BoundEntry(nameof(SetupWizardViewModel.BankUsername), "Online banking username"),
+                    BoundEntry(nameof(SetupWizardViewModel.BankPassword), "Online banking password"),
+                    BoundEntry(nameof(SetupWizardViewModel.BankWebsite), "Bank website"),
+                    BoundEntry(nameof(SetupWizardViewModel.BankAccessNotes), "How to get in (notes)")),
 
                 Step(nameof(SetupWizardViewModel.IsUtilitiesStep),
-                    BoundEntry(nameof(SetupWizardViewModel.ElectricAccount)),
-                    BoundEntry(nameof(SetupWizardViewModel.ElectricAccessCode)),
-                    BoundEntry(nameof(SetupWizardViewModel.ElectricWebsite)),
-                    BoundEntry(nameof(SetupWizardViewModel.WaterAccount)),
-                    BoundEntry(nameof(SetupWizardViewModel.WaterAccessCode)),
-                    BoundEntry(nameof(SetupWizardViewModel.WaterWebsite)))
+                    BoundEntry(nameof(SetupWizardViewModel.ElectricAccount), "Electric account"),
+                    BoundEntry(nameof(SetupWizardViewModel.ElectricAccessCode), "Electric password or code"),
+                    BoundEntry(nameof(SetupWizardViewModel.ElectricWebsite), "Electric website"),
+                    BoundEntry(nameof(SetupWizardViewModel.WaterAccount), "Water account"),
+                    BoundEntry(nameof(SetupWizardViewModel.WaterAccessCode), "Water password or code"),
+                    BoundEntry(nameof(SetupWizardViewModel.WaterWebsite), "Water website"),
+                    BoundEntry(nameof(SetupWizardViewModel.GasAccount), "Gas account"),
+                    BoundEntry(nameof(SetupWizardViewModel.GasAccessCode), "Gas password or code"),
+                    BoundEntry(nameof(SetupWizardViewModel.GasWebsite), "Gas website"),
+                    BoundEntry(nameof(SetupWizardViewModel.InternetAccount), "Internet account"),
+                    BoundEntry(nameof(SetupWizardViewModel.InternetAccessCode), "Internet password or code"),
+                    BoundEntry(nameof(SetupWizardViewModel.InternetWebsite), "Internet website")),
+
+                Step(nameof(SetupWizardViewModel.IsDoneStep),
+                    new Label { Text = "Your guide is set up. You can change all of it later." },
+                    finishButton),
+
+                new HorizontalStackLayout { backButton, nextButton, skipStepButton }
             }
         };
     }
@@ -95,9 +125,9 @@ public partial class SetupWizardPage : ContentPage
         return label;
     }
 
-    private static Entry BoundEntry(string path)
+    private static Entry BoundEntry(string path, string placeholder)
     {
-        var entry = new Entry();
+        var entry = new Entry { Placeholder = placeholder };
         entry.SetBinding(Entry.TextProperty, path, BindingMode.TwoWay);
         return entry;
     }
