@@ -139,7 +139,7 @@ public partial class GateViewModel : BaseViewModel
         }
     }
 
-    [RelayCommand]
+    [RelayCommand(AllowConcurrentExecutions = true)]
     private async Task Unlock()
     {
         ErrorMessage = string.Empty;
