@@ -1,0 +1,119 @@
+using HeadlessHost;
+using LeftForYou.Data;
+using LeftForYou.Models;
+using LeftForYou.Services;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+using static LeftForYou.Tests.GateTests;
+
+namespace LeftForYou.Tests;
+
+/// <summary>Jobs 3 and 4: the setup wizard after Create, and Home's welcome and next step.</summary>
+public class WizardHomeTests
+{
+    [Fact]
+    public void TheWizardSavesEachStepAndFinishesOnHome()
+    {
+        var data = Directory.CreateTempSubdirectory().FullName;
+        using var app = Create(data);
+        Do(app, "tap", "Button: Start");
+        Assert.Contains("Label: Step 1 of 7", app.Run("show"));
+        Do(app, "tap", "Button: Save & Continue");
+        Do(app, "type", "Entry(Who is this guide for?)", "Anna");
+        Do(app, "type", "Entry(Your name)", "Ben");
+        Do(app, "tap", "Button: Save & Continue");
+        Do(app, "tap", "Button: Back");
+        Assert.Contains("Entry(Who is this guide for?): Anna", app.Run("show"));
+        Do(app, "tap", "Button: Save & Continue");
+        Do(app, "type", "Entry(Email address)", "anna@example.org");
+        Do(app, "type", "Entry(Email password)", "mail-secret");
+        Do(app, "tap", "Button: Save & Continue");
+        Do(app, "type", "Entry(Phone unlock PIN)", "2580");
+        Do(app, "tap", "Button: Save & Continue");
+        Do(app, "tap", "Button: Save & Continue");
+        Do(app, "type", "Entry(Online banking username)", "anna.b");
+        Do(app, "tap", "Button: Save & Continue");
+        Do(app, "type", "Entry(Gas account)", "GA-3");
+        Do(app, "type", "Entry(Internet password or code)", "wifi-secret");
+        Do(app, "tap", "Button: Save & Finish");
+        Assert.Contains("Button: Go to Home", app.Run("show"));
+        Assert.NotEmpty(Directory.GetFiles(Path.Combine(data, "backups"), "export_*.zip"));
+        Do(app, "tap", "Button: Go to Home");
+        Assert.Contains("Label: For Anna, from Ben", app.Run("show"));
+
+        var vault = App.Services.GetRequiredService<VaultService>();
+        var accounts = App.Services.GetRequiredService<AppDatabase>().GetAccountsAsync().Result.ToDictionary(a => a.CredentialPage);
+        Assert.Equal(DocumentCategories.EmailAccounts, accounts[CredentialPages.EmailAccount].Category);
+        Assert.NotEqual("mail-secret", accounts[CredentialPages.EmailAccount].PasswordEncrypted);
+        Assert.Equal("mail-secret", vault.UnprotectValue(accounts[CredentialPages.EmailAccount].PasswordEncrypted));
+        Assert.Equal("2580", vault.UnprotectValue(accounts[CredentialPages.Phone].PasswordEncrypted));
+        Assert.Equal("anna.b", vault.UnprotectValue(accounts[CredentialPages.Bank].UsernameEncrypted));
+        Assert.Equal("Gas for Anna", accounts[CredentialPages.Gas].Title);
+        Assert.Equal("GA-3", vault.UnprotectValue(accounts[CredentialPages.Gas].UsernameEncrypted));
+        Assert.Equal("wifi-secret", vault.UnprotectValue(accounts[CredentialPages.Internet].PasswordEncrypted));
+    }
+
+    [Fact]
+    public void BlankNamesTakeTheirDefaultsAndSkippedStepsSaveNothing()
+    {
+        using var app = Create(Directory.CreateTempSubdirectory().FullName);
+        Do(app, "tap", "Button: Start");
+        Do(app, "tap", "Button: Save & Continue");
+        Do(app, "tap", "Button: Save & Continue");
+        Do(app, "type", "Entry(Email address)", "dropped@example.org");
+        for (var step = 3; step <= 6; step++)
+            Do(app, "tap", "Button: Skip");
+        Do(app, "type", "Entry(Water account)", "WA-2");
+        Do(app, "tap", "Button: Skip");
+        Do(app, "tap", "Button: Go to Home");
+        Assert.Contains("Label: For my loved one, from Me", app.Run("show"));
+
+        var pages = App.Services.GetRequiredService<AppDatabase>().GetAccountsAsync().Result.Select(a => a.CredentialPage);
+        Assert.Equal(new[] { CredentialPages.Electric, CredentialPages.Gas, CredentialPages.Internet, CredentialPages.Water }, pages.Order());
+    }
+
+    [Fact]
+    public void SkippingTheWizardMarksSetupDoneAndHomeShowsNoNextStep()
+    {
+        using var app = Create(Directory.CreateTempSubdirectory().FullName);
+        Do(app, "tap", "Button: Skip setup");
+        var home = app.Run("show");
+        Assert.Contains("== Home (HomePage)", home);
+        Assert.Contains("Label: 0 of 0 steps done", home);
+        Assert.DoesNotContain("CheckBox", home);
+        Assert.True(App.Services.GetRequiredService<AppDatabase>().GetProfileAsync().Result.SetupWizardCompleted);
+    }
+
+    [Fact]
+    public void HomeShowsTheFirstStepNotDoneAndDoneMarksItComplete()
+    {
+        using var app = Create(Directory.CreateTempSubdirectory().FullName);
+        var database = App.Services.GetRequiredService<AppDatabase>();
+        database.SaveStepAsync(new GuideStep { Title = "Read the letter", Body = "In the drawer.", SortOrder = 2 }).Wait();
+        database.SaveStepAsync(new GuideStep { Title = "Call the bank", Body = "Ask for the branch.", SortOrder = 1 }).Wait();
+        database.SaveStepAsync(new GuideStep { Title = "Already done", SortOrder = 0, IsCompleted = true }).Wait();
+        Do(app, "tap", "Button: Skip setup");
+        var home = app.Run("show");
+        Assert.Contains("Label: 1 of 3 steps done", home);
+        Assert.Contains("Label: Call the bank\n[", home.ReplaceLineEndings("\n"));
+        Assert.Contains("Label: Ask for the branch.", home);
+
+        Do(app, "check", "CheckBox: [ ]");
+        home = app.Run("show");
+        Assert.Contains("Label: 2 of 3 steps done", home);
+        Assert.Contains("Label: Read the letter", home);
+        Assert.True(database.GetGuideStepsAsync().Result.Single(s => s.Title == "Call the bank").IsCompleted);
+
+        Do(app, "tap", "Button: Open accounts");
+        Assert.Contains("(AccountsPage)", app.Run("show"));
+    }
+
+    static HeadlessApp Create(string data)
+    {
+        var app = new HeadlessApp(data);
+        Do(app, "type", "Entry(Code)", "2468");
+        Do(app, "type", "Entry(Repeat code)", "2468");
+        Do(app, "tap", "Button: Create");
+        return app;
+    }
+}
