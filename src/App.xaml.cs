@@ -15,5 +15,10 @@ public partial class App : Application
         services.GetRequiredService<BrandService>().ApplyToChrome();
     }
 
-    protected override Window CreateWindow(IActivationState? activationState) => new(new Pages.GatePage());
+    // The saved language was applied in the constructor, before this window existed, so the
+    // window takes its direction here.
+    protected override Window CreateWindow(IActivationState? activationState) => new(new Pages.GatePage())
+    {
+        FlowDirection = LocalizationService.Instance.IsRightToLeft ? FlowDirection.RightToLeft : FlowDirection.LeftToRight
+    };
 }

@@ -31,17 +31,17 @@ public sealed class MainNavStrip : ContentView
             Padding = new Thickness(12, 10)
         };
 
-        AddButton(row, "Home", Loc.Get("Nav_Home"),
+        AddButton(row, "Home", "Nav_Home",
             "nav_home.png", "nav_home_on.png", GuideNavigation.HomeAsync);
-        AddButton(row, "Steps", Loc.Get("Nav_Steps"),
+        AddButton(row, "Steps", "Nav_Steps",
             "nav_steps.png", "nav_steps_on.png", GuideNavigation.StepsAsync);
-        AddButton(row, "Accounts", Loc.Get("Nav_Accounts"),
+        AddButton(row, "Accounts", "Nav_Accounts",
             "nav_accounts.png", "nav_accounts_on.png", GuideNavigation.AccountsAsync);
-        AddButton(row, "Contacts", Loc.Get("Nav_Contacts"),
+        AddButton(row, "Contacts", "Nav_Contacts",
             "nav_contacts.png", "nav_contacts_on.png", GuideNavigation.ContactsAsync);
-        AddButton(row, "Files", Loc.Get("Nav_Files"),
+        AddButton(row, "Files", "Nav_Files",
             "nav_files.png", "nav_files_on.png", GuideNavigation.FilesAsync);
-        AddButton(row, "Settings", Loc.Get("Nav_Settings"),
+        AddButton(row, "Settings", "Nav_Settings",
             "nav_settings.png", "nav_settings_on.png", GuideNavigation.SettingsAsync);
 
         // Runs after all six buttons are added, since it only touches entries already in _buttons.
@@ -72,7 +72,7 @@ public sealed class MainNavStrip : ContentView
         }
     }
 
-    private void AddButton(HorizontalStackLayout row, string section, string label,
+    private void AddButton(HorizontalStackLayout row, string section, string labelKey,
         string icon, string iconOn, Func<Task> navigate)
     {
         var image = new Image
@@ -96,9 +96,9 @@ public sealed class MainNavStrip : ContentView
             HeightRequest = 48
         };
         // The label is the only text on an icon-only button, so it feeds both screen readers and
-        // the tooltip.
-        SemanticProperties.SetDescription(border, label);
-        ToolTipProperties.SetText(border, label);
+        // the tooltip; both are bound so they are read again when the language changes.
+        border.SetBinding(SemanticProperties.DescriptionProperty, new Binding($"[{labelKey}]", source: LocalizationService.Instance));
+        border.SetBinding(ToolTipProperties.TextProperty, new Binding($"[{labelKey}]", source: LocalizationService.Instance));
         border.GestureRecognizers.Add(new TapGestureRecognizer
         {
             Command = new Command(async () => await navigate())

@@ -141,9 +141,9 @@ public sealed class LocalizationService : INotifyPropertyChanged
         var flow = IsRightToLeft ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
         if (Shell.Current != null)
             Shell.Current.FlowDirection = flow;
-        // Only the first window's page is flipped, and its Page is assumed to be non-null.
+        // Only the first window is flipped; the pages it shows later take its direction.
         if (Application.Current?.Windows.Count > 0)
-            Application.Current!.Windows[0].Page!.FlowDirection = flow;
+            Application.Current!.Windows[0].FlowDirection = flow;
 #pragma warning restore CA1416
     }
 
