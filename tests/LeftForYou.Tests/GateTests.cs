@@ -1,8 +1,5 @@
-using System.Text.RegularExpressions;
-using HeadlessHost;
 using LeftForYou.Data;
 using Microsoft.Extensions.DependencyInjection;
-using Xunit;
 
 namespace LeftForYou.Tests;
 
@@ -14,10 +11,10 @@ public class GateTests
     [InlineData(" ", " ", "Enter an access code.")]
     public void CreateRefusesAMismatchedOrBlankCodeAndStaysOnTheGate(string code, string repeat, string error)
     {
-        using var app = new HeadlessApp(Directory.CreateTempSubdirectory().FullName);
-        Do(app, "type", "Entry(Code)", code);
-        Do(app, "type", "Entry(Repeat code)", repeat);
-        Do(app, "tap", "Button: Create");
+        using var app = TestApp.Start();
+        app.Type("Entry(Code)", code);
+        app.Type("Entry(Repeat code)", repeat);
+        app.Tap("Button: Create");
         var gate = app.Run("show");
         Assert.Contains("(GatePage)", gate);
         Assert.Contains("Label: " + error, gate);
@@ -26,29 +23,29 @@ public class GateTests
     [Fact]
     public void SetupThenALaterStartUnlocksWithTheRightCodeOnly()
     {
-        var data = Directory.CreateTempSubdirectory().FullName;
-        using (var app = new HeadlessApp(data))
+        var data = Directory.CreateTempSubdirectory("lfy-test-").FullName;
+        using (var app = TestApp.Start(data))
         {
-            Do(app, "type", "Entry(Code)", "2468");
-            Do(app, "type", "Entry(Repeat code)", "2468");
-            Do(app, "type", "Entry(Hint (optional))", "  even   numbers ");
-            Do(app, "tap", "Button: Create");
+            app.Type("Entry(Code)", "2468");
+            app.Type("Entry(Repeat code)", "2468");
+            app.Type("Entry(Hint (optional))", "  even   numbers ");
+            app.Tap("Button: Create");
             Assert.Contains("(SetupWizardPage)", app.Run("show"));
         }
 
-        using (var app = new HeadlessApp(data))
+        using (var app = TestApp.Start(data))
         {
             var gate = app.Run("show");
             Assert.Contains("Label: Enter your access code", gate);
             Assert.Contains("Label: even numbers", gate);
-            Do(app, "type", "Entry(Code)", "1357");
-            var wrong = Do(app, "tap", "Button: Unlock");
+            app.Type("Entry(Code)", "1357");
+            var wrong = app.Tap("Button: Unlock");
             Assert.Contains("HAPTIC", wrong);
             Assert.Contains("Label: That code is not right. Please try again.", app.Run("show"));
 
             // The right code works at once, while the wrong code's notice is still up.
-            Do(app, "type", "Entry(Code)", "2468");
-            Do(app, "tap", "Button: Unlock");
+            app.Type("Entry(Code)", "2468");
+            app.Tap("Button: Unlock");
             Assert.Contains("== Home (HomePage)", app.Run("show"));
         }
     }
@@ -56,43 +53,34 @@ public class GateTests
     [Fact]
     public void ForgotCodeCancelKeepsTheGuideAndResetErasesItBackToSetup()
     {
-        var data = Directory.CreateTempSubdirectory().FullName;
-        using (var app = new HeadlessApp(data))
+        var data = Directory.CreateTempSubdirectory("lfy-test-").FullName;
+        using (var app = TestApp.Start(data))
         {
-            Do(app, "type", "Entry(Code)", "2468");
-            Do(app, "type", "Entry(Repeat code)", "2468");
-            Do(app, "tap", "Button: Create");
-            Do(app, "tap", "Button: Skip setup");
+            app.Type("Entry(Code)", "2468");
+            app.Type("Entry(Repeat code)", "2468");
+            app.Tap("Button: Create");
+            app.Tap("Button: Skip setup");
         }
 
-        using (var app = new HeadlessApp(data))
+        using (var app = TestApp.Start(data))
         {
-            Do(app, "tap", "Button: Forgot code?");
+            app.Tap("Button: Forgot code?");
             Assert.Contains("Label: Reset all data?", app.Run("show"));
-            Do(app, "tap", "Button: Cancel");
+            app.Tap("Button: Cancel");
             var kept = app.Run("show");
             Assert.DoesNotContain("Reset all data?", kept);
             Assert.Contains("Label: Enter your access code", kept);
 
-            Do(app, "tap", "Button: Forgot code?");
-            Do(app, "tap", "Button: Reset");
+            app.Tap("Button: Forgot code?");
+            app.Tap("Button: Reset");
             Assert.Contains("Label: Set an access code", app.Run("show"));
             Assert.False(Directory.Exists(Path.Combine(data, "backups")));
         }
 
-        using (var app = new HeadlessApp(data))
+        using (var app = TestApp.Start(data))
         {
             Assert.Contains("Label: Set an access code", app.Run("show"));
             Assert.Empty(App.Services.GetRequiredService<AppDatabase>().GetAccountsAsync().Result);
         }
-    }
-
-    /// <summary>Runs VERB on the element shown as ELEMENT (its line from the start up to its text).</summary>
-    internal static string Do(HeadlessApp app, string verb, string element, string? text = null)
-    {
-        var shown = app.Run("show");
-        var match = Regex.Match(shown, @"^\[(\d+)\] " + Regex.Escape(element) + "(?=: |\r?$)", RegexOptions.Multiline);
-        Assert.True(match.Success, $"{element} is not shown:\n{shown}");
-        return app.Run($"{verb} {match.Groups[1].Value}{(text == null ? "" : " " + text)}");
     }
 }

@@ -3,8 +3,6 @@ using LeftForYou.Data;
 using LeftForYou.Models;
 using LeftForYou.Services;
 using Microsoft.Extensions.DependencyInjection;
-using Xunit;
-using static LeftForYou.Tests.GateTests;
 
 namespace LeftForYou.Tests;
 
@@ -14,31 +12,31 @@ public class WizardHomeTests
     [Fact]
     public void TheWizardSavesEachStepAndFinishesOnHome()
     {
-        var data = Directory.CreateTempSubdirectory().FullName;
+        var data = Directory.CreateTempSubdirectory("lfy-test-").FullName;
         using var app = Create(data);
-        Do(app, "tap", "Button: Start");
+        app.Tap("Button: Start");
         Assert.Contains("Label: Step 1 of 7", app.Run("show"));
-        Do(app, "tap", "Button: Save & Continue");
-        Do(app, "type", "Entry(Who is this guide for?)", "Anna");
-        Do(app, "type", "Entry(Your name)", "Ben");
-        Do(app, "tap", "Button: Save & Continue");
-        Do(app, "tap", "Button: Back");
+        app.Tap("Button: Save & Continue");
+        app.Type("Entry(Who is this guide for?)", "Anna");
+        app.Type("Entry(Your name)", "Ben");
+        app.Tap("Button: Save & Continue");
+        app.Tap("Button: Back");
         Assert.Contains("Entry(Who is this guide for?): Anna", app.Run("show"));
-        Do(app, "tap", "Button: Save & Continue");
-        Do(app, "type", "Entry(Email address)", "anna@example.org");
-        Do(app, "type", "Entry(Email password)", "mail-secret");
-        Do(app, "tap", "Button: Save & Continue");
-        Do(app, "type", "Entry(Phone unlock PIN)", "2580");
-        Do(app, "tap", "Button: Save & Continue");
-        Do(app, "tap", "Button: Save & Continue");
-        Do(app, "type", "Entry(Online banking username)", "anna.b");
-        Do(app, "tap", "Button: Save & Continue");
-        Do(app, "type", "Entry(Gas account)", "GA-3");
-        Do(app, "type", "Entry(Internet password or code)", "wifi-secret");
-        Do(app, "tap", "Button: Save & Finish");
+        app.Tap("Button: Save & Continue");
+        app.Type("Entry(Email address)", "anna@example.org");
+        app.Type("Entry(Email password)", "mail-secret");
+        app.Tap("Button: Save & Continue");
+        app.Type("Entry(Phone unlock PIN)", "2580");
+        app.Tap("Button: Save & Continue");
+        app.Tap("Button: Save & Continue");
+        app.Type("Entry(Online banking username)", "anna.b");
+        app.Tap("Button: Save & Continue");
+        app.Type("Entry(Gas account)", "GA-3");
+        app.Type("Entry(Internet password or code)", "wifi-secret");
+        app.Tap("Button: Save & Finish");
         Assert.Contains("Button: Go to Home", app.Run("show"));
         Assert.NotEmpty(Directory.GetFiles(Path.Combine(data, "backups"), "export_*.zip"));
-        Do(app, "tap", "Button: Go to Home");
+        app.Tap("Button: Go to Home");
         Assert.Contains("Label: For Anna, from Ben", app.Run("show"));
 
         var vault = App.Services.GetRequiredService<VaultService>();
@@ -56,16 +54,16 @@ public class WizardHomeTests
     [Fact]
     public void BlankNamesTakeTheirDefaultsAndSkippedStepsSaveNothing()
     {
-        using var app = Create(Directory.CreateTempSubdirectory().FullName);
-        Do(app, "tap", "Button: Start");
-        Do(app, "tap", "Button: Save & Continue");
-        Do(app, "tap", "Button: Save & Continue");
-        Do(app, "type", "Entry(Email address)", "dropped@example.org");
+        using var app = Create();
+        app.Tap("Button: Start");
+        app.Tap("Button: Save & Continue");
+        app.Tap("Button: Save & Continue");
+        app.Type("Entry(Email address)", "dropped@example.org");
         for (var step = 3; step <= 6; step++)
-            Do(app, "tap", "Button: Skip");
-        Do(app, "type", "Entry(Water account)", "WA-2");
-        Do(app, "tap", "Button: Skip");
-        Do(app, "tap", "Button: Go to Home");
+            app.Tap("Button: Skip");
+        app.Type("Entry(Water account)", "WA-2");
+        app.Tap("Button: Skip");
+        app.Tap("Button: Go to Home");
         Assert.Contains("Label: For my loved one, from Me", app.Run("show"));
 
         var pages = App.Services.GetRequiredService<AppDatabase>().GetAccountsAsync().Result.Select(a => a.CredentialPage);
@@ -75,8 +73,8 @@ public class WizardHomeTests
     [Fact]
     public void SkippingTheWizardMarksSetupDoneAndHomeShowsNoNextStep()
     {
-        using var app = Create(Directory.CreateTempSubdirectory().FullName);
-        Do(app, "tap", "Button: Skip setup");
+        using var app = Create();
+        app.Tap("Button: Skip setup");
         var home = app.Run("show");
         Assert.Contains("== Home (HomePage)", home);
         Assert.Contains("Label: 0 of 0 steps done", home);
@@ -87,33 +85,33 @@ public class WizardHomeTests
     [Fact]
     public void HomeShowsTheFirstStepNotDoneAndDoneMarksItComplete()
     {
-        using var app = Create(Directory.CreateTempSubdirectory().FullName);
+        using var app = Create();
         var database = App.Services.GetRequiredService<AppDatabase>();
         database.SaveStepAsync(new GuideStep { Title = "Read the letter", Body = "In the drawer.", SortOrder = 2 }).Wait();
         database.SaveStepAsync(new GuideStep { Title = "Call the bank", Body = "Ask for the branch.", SortOrder = 1 }).Wait();
         database.SaveStepAsync(new GuideStep { Title = "Already done", SortOrder = 0, IsCompleted = true }).Wait();
-        Do(app, "tap", "Button: Skip setup");
+        app.Tap("Button: Skip setup");
         var home = app.Run("show");
         Assert.Contains("Label: 1 of 3 steps done", home);
         Assert.Contains("Label: Call the bank\n[", home.ReplaceLineEndings("\n"));
         Assert.Contains("Label: Ask for the branch.", home);
 
-        Do(app, "check", "CheckBox: [ ]");
+        app.Run($"check {app.Find("CheckBox: [ ]")}");
         home = app.Run("show");
         Assert.Contains("Label: 2 of 3 steps done", home);
         Assert.Contains("Label: Read the letter", home);
         Assert.True(database.GetGuideStepsAsync().Result.Single(s => s.Title == "Call the bank").IsCompleted);
 
-        Do(app, "tap", "Button: Open accounts");
+        app.Tap("Button: Open accounts");
         Assert.Contains("(AccountsPage)", app.Run("show"));
     }
 
-    static HeadlessApp Create(string data)
+    static HeadlessApp Create(string? data = null)
     {
-        var app = new HeadlessApp(data);
-        Do(app, "type", "Entry(Code)", "2468");
-        Do(app, "type", "Entry(Repeat code)", "2468");
-        Do(app, "tap", "Button: Create");
+        var app = TestApp.Start(data);
+        app.Type("Entry(Code)", "2468");
+        app.Type("Entry(Repeat code)", "2468");
+        app.Tap("Button: Create");
         return app;
     }
 }
