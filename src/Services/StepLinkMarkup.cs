@@ -2,13 +2,13 @@ using System.Text.RegularExpressions;
 
 namespace LeftForYou.Services;
 
-/// <param name="Text">Literal segment text (for <see cref="StepLinkKind"/> tokens, the label before <c>::</c>).</param>
 public enum StepLinkKind
 {
     Account,
     Contact
 }
 
+/// <param name="Text">Literal segment text (for <see cref="StepLinkKind"/> tokens, the label before <c>::</c>).</param>
 public readonly record struct StepLinkSegment(string Text, StepLinkKind? Kind, int? Id);
 
 /// <summary>

@@ -18,8 +18,9 @@ public partial class AccountEditViewModel : BaseViewModel
 
     public ObservableCollection<string> Categories => _categories;
 
+    // -1 until navigation sets the id, so an id of 0 (a new account) loads a blank one too.
     [ObservableProperty]
-    private int itemId;
+    private int itemId = -1;
 
     [ObservableProperty]
     private string accountTitle = string.Empty;

@@ -33,8 +33,8 @@ public partial class CategoriesViewModel : BaseViewModel
 
     public ObservableCollection<AccountCategory> Categories { get; } = new();
 
-    // Python's show_categories defaults edit_mode to False — cards (and the add bar) stay
-    // read-only until the user hits the pencil/trash icons.
+    // Cards (and the add bar) stay read-only unless the session is unlocked and editing is not
+    // locked; set on every refresh.
     [ObservableProperty] bool canEdit;
 
     // The "what is this account for?" box at the bottom of the page.
@@ -55,6 +55,7 @@ public partial class CategoriesViewModel : BaseViewModel
     [RelayCommand]
     async Task RefreshAsync()
     {
+        CanEdit = _session.IsUnlocked && !_session.EditingLocked;
         var rows = await _database.GetCategoriesAsync();
 
         // Rebuild the list the way Python draws the cards after an add/rename/delete.

@@ -44,7 +44,7 @@ public partial class StepEditViewModel : BaseViewModel
     {
         _database = database;
         _dialogs = dialogs;
-        Title = "Edit step";
+        Title = "Add step";
     }
 
     /// <summary>
