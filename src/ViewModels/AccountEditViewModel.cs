@@ -116,10 +116,14 @@ public partial class AccountEditViewModel : BaseViewModel
     {
         var categories = await _database.GetCategoriesAsync();
 
+        // Clearing the list clears the picker's choice, so the chosen category is put back.
+        var selected = Category;
         _categories.Clear();
         foreach (var category in categories)
         {
             _categories.Add(category.Name);
         }
+
+        Category = selected;
     }
 }
