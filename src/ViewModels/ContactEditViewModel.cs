@@ -57,6 +57,8 @@ public partial class ContactEditViewModel : BaseViewModel
     /// </summary>
     partial void OnItemIdChanged(int value) => _ = RefreshAsync();
 
+    public override Task LoadAsync() => RefreshAsync();
+
     // Every edit of the phone box is re-snapped into the region's format.
     partial void OnPhoneChanged(string value)
     {
@@ -115,6 +117,7 @@ public partial class ContactEditViewModel : BaseViewModel
     async Task RefreshAsync()
     {
         _contact = await _database.GetContactAsync(ItemId);
+        var profile = await _database.GetProfileAsync();
         PersonName = _contact.Name ?? "";
         Relationship = _contact.Relationship ?? "";
         Notes = _contact.Notes;
@@ -125,7 +128,7 @@ public partial class ContactEditViewModel : BaseViewModel
         _suppressPhoneFormat = true;
         try
         {
-            ApplyPhoneRegion(_contact.PhoneRegionCode);
+            ApplyPhoneRegion(profile.PhoneRegionCode);
             SetPhone(_contact.Phone);     // Python load order: region first, then the phone
         }
         finally

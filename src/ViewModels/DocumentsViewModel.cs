@@ -68,6 +68,12 @@ public partial class DocumentsViewModel : BaseViewModel
     }
 
     [RelayCommand]
+    private Task ViewAsync(GuideDocument document)
+    {
+        return Shell.Current.GoToAsync($"{nameof(Pages.DocumentViewPage)}?id={document.Id}");
+    }
+
+    [RelayCommand]
     private async Task OpenAsync(GuideDocument document)
     {
         try
