@@ -43,9 +43,7 @@ public sealed partial class DocumentStorageService
 
         Directory.CreateDirectory(DocumentsFolder);
         var target = Path.Combine(DocumentsFolder, Guid.NewGuid().ToString("N") + extension);
-        await using (var source = await picked.OpenReadAsync())
-        await using (var copy = File.Create(target))
-            await source.CopyToAsync(copy);
+        File.Copy(picked.FullPath, target);
 
         return new GuideDocument
         {
