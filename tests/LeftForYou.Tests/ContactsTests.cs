@@ -82,7 +82,7 @@ public sealed class ContactsTests : IDisposable
     }
 
     [Fact]
-    public void ARegionWithoutAMask_FromTheProfile_TakesTheNumberAsTypedAndDialsIt()
+    public void ARegionWithoutAMask_FromTheProfile_TakesTheNumberAsTyped()
     {
         var profile = Database.GetProfileAsync().Result;
         profile.PhoneRegionCode = "GB";
