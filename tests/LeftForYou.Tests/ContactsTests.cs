@@ -99,14 +99,14 @@ public sealed class ContactsTests : IDisposable
     public void Call_DialsTheNumberWithItsCountryCode()
     {
         Seed();
-        Assert.Contains("DIAL +15551234567", app.Tap("Button: Call"));
+        Assert.Contains("DIAL +15551234567", app.Tap("Button: 📞"));
     }
 
     [Fact]
     public void Email_OpensAnEmailToTheContact()
     {
         Seed();
-        app.Tap("Button: Edit");
+        app.Tap("Button: ✏");
         Assert.Contains("EMAIL anna@example.com", app.Tap("Button: Send email"));
     }
 
@@ -114,7 +114,7 @@ public sealed class ContactsTests : IDisposable
     public void Edit_SavesTheChangeOnTheSameContact()
     {
         Seed();
-        app.Tap("Button: Edit");
+        app.Tap("Button: ✏");
         Assert.Contains("Entry(): Anna Berg", app.Run("show"));
         Fill("Anna Berg", "Older sister");
         app.Answer("OK");
@@ -129,11 +129,11 @@ public sealed class ContactsTests : IDisposable
     {
         Seed();
         app.Answer("no");
-        Assert.Contains("ALERT Delete | Remove Anna Berg from your contacts?", app.Tap("Button: Delete"));
+        Assert.Contains("ALERT Delete | Remove Anna Berg from your contacts?", app.Tap("Button: 🗑"));
         Assert.Single(Database.GetContactsAsync().Result);
 
         app.Answer("yes");
-        app.Tap("Button: Delete");
+        app.Tap("Button: 🗑");
         Assert.Contains("Label: No people to call yet.", app.Run("show"));
     }
 

@@ -94,7 +94,7 @@ public sealed class FilesTests : IDisposable
     public void Open_LaunchesTheStoredFile()
     {
         Import("Will", Made("will.pdf"));
-        Assert.Contains($"LAUNCH {Stored().StoragePath}", app.Tap("Button: Open"));
+        Assert.Contains($"LAUNCH {Stored().StoragePath}", app.Tap("Button: 📂"));
     }
 
     [Fact]
