@@ -1,4 +1,6 @@
+using LeftForYou.Diagnostics;
 using LeftForYou.Pages;
+using LeftForYou.Services;
 
 namespace LeftForYou;
 
@@ -14,6 +16,12 @@ public partial class AppShell : Shell
         Routing.RegisterRoute(AppRoutes.Categories, typeof(CategoriesPage));
         Routing.RegisterRoute(nameof(ContactEditPage), typeof(ContactEditPage));
         Routing.RegisterRoute(nameof(DocumentViewPage), typeof(DocumentViewPage));
+    }
+
+    protected override void OnNavigated(ShellNavigatedEventArgs args)
+    {
+        base.OnNavigated(args);
+        ClientContext.Current.TabId = GuideNavigation.CurrentSection();
     }
 }
 

@@ -316,8 +316,8 @@ public sealed class AppDatabase
     }
 
     /// <summary>
-    /// Erases the steps, accounts, contacts and documents and the profile's texts; the vault rows
-    /// (the access code) and the categories stay.
+    /// Erases the steps, accounts, contacts and documents (with their files) and the profile's
+    /// texts; the vault rows (the access code) and the categories stay.
     /// </summary>
     public async Task ClearAllUserGuideContentAsync()
     {
@@ -330,5 +330,8 @@ public sealed class AppDatabase
             connection.DeleteAll<GuideDocument>();
             connection.Execute("DELETE FROM AppSettings WHERE Key LIKE 'Profile.%'");
         });
+        var documents = Path.Combine(FileSystem.AppDataDirectory, DocumentStorageService.DocumentsFolderName);
+        if (Directory.Exists(documents))
+            Directory.Delete(documents, recursive: true);
     }
 }

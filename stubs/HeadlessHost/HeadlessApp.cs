@@ -180,12 +180,16 @@ public sealed class HeadlessApp : IDisposable
         return changed;
     }
 
+    static readonly MethodInfo FlushPendingActions = typeof(Page).GetMethod(nameof(FlushPendingActions), BindingFlags.Instance | BindingFlags.NonPublic)!;
+
     bool Attach(Element e)
     {
         var changed = false;
         if (e is IElement { Handler: null } ie)
         {
             ie.ToHandler(context);
+            // Alerts a page asked for before it had a handler wait for it, as on a platform.
+            if (e is Page page) FlushPendingActions.Invoke(page, [page, EventArgs.Empty]);
             changed = true;
         }
         foreach (var c in ((IVisualTreeElement)e).GetVisualChildren().OfType<Element>()) changed |= Attach(c);

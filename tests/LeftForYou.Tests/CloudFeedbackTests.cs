@@ -79,7 +79,7 @@ public class CloudFeedbackTests(ApiServerFixture api) : IClassFixture<ApiServerF
     public void FeedbackRefusesAnEmptyMessageSendsThePageTitleAndKnowsARepeat()
     {
         using var app = TestApp.StartAtHome();
-                Assert.Contains("Label: Please write a message first.", SendFeedback(app, ""));
+        Assert.Contains("Label: Please write a message first.", SendFeedback(app, ""));
 
         var text = "Home test " + Guid.NewGuid().ToString("N");
         var sent = SendFeedback(app, text);
@@ -136,6 +136,12 @@ public class CloudFeedbackTests(ApiServerFixture api) : IClassFixture<ApiServerF
             app.Tap("Button: Forgot code?");
             app.Tap("Button: Reset");
             Assert.False(File.Exists(path));
+        }
+
+        // The next start is a first run with a backup for this install's id: the gate offers it.
+        using (var app = new HeadlessHost.HeadlessApp(data, ask: () => "no"))
+        {
+            Assert.Contains("ALERT Backup found", app.Run("show"));
             app.Tap("Button: Restore from cloud");
             Assert.Contains("Label: Your guide was restored.", app.Run("show"));
             app.Type("Entry(Code)", "2468");

@@ -77,6 +77,24 @@ public class SettingsTests
         Assert.True(session.IsUnlocked && !session.EditingLocked);
     }
 
+    [Fact]
+    public void ALockHoldsAfterARestart()
+    {
+        var data = Directory.CreateTempSubdirectory("lfy-test-").FullName;
+        using (var app = TestApp.StartAtHome("1234", data))
+        {
+            app.Tap("Tap: Settings");
+            app.Tap("Button: 锁定保存区");
+        }
+
+        using (var app = TestApp.Start(data))
+        {
+            app.Type("Entry(Code)", "1234");
+            app.Tap("Button: Unlock");
+            Assert.True(App.Services.GetRequiredService<SessionService>().EditingLocked);
+        }
+    }
+
     [Theory]
     [InlineData("5678", "5679", "ALERT 两次不一样呀")]
     [InlineData("5", "5", "ALERT 暗码太短啦")]
