@@ -50,6 +50,12 @@ public partial class AccountsViewModel : BaseViewModel
     [RelayCommand]
     private async Task AddAsync()
     {
+        // Secrets are encrypted with the session's key, which a lock drops.
+        if (!CanEdit)
+        {
+            return;
+        }
+
         await Shell.Current.GoToAsync("accountedit?id=0");
     }
 
