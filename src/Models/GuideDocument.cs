@@ -31,8 +31,6 @@ public sealed class GuideDocument
 
     public string Notes { get; set; } = string.Empty;
 
-    public string StudyMarkdown { get; set; } = string.Empty;
-
     public bool IsCustom { get; set; } = true;
 
     [Ignore]
