@@ -148,8 +148,6 @@ public partial class GateViewModel : BaseViewModel
         // that, so Home opens in an unlocked session.
         if (await _vault.UnlockAsync(UnlockCode ?? string.Empty))
         {
-            // A lock saved in Settings holds across starts.
-            _session.EditingLocked = (await _database.GetProfileAsync()).EditingLocked;
             ShowShell();
             return;
         }

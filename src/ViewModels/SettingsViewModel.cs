@@ -145,7 +145,7 @@ public partial class SettingsViewModel : BaseViewModel
         WelcomeMessage = profile.WelcomeMessage;
         UnlockHint = profile.UnlockHint;
         SelectedPhoneRegionName = PhoneRegionCatalog.ResolveOrDefault(profile.PhoneRegionCode).DisplayName;
-        EditingLocked = profile.EditingLocked;
+        EditingLocked = _session.EditingLocked;
         // Raised explicitly because the changed hook does not fire when the loaded value equals
         // the current one.
         OnPropertyChanged(nameof(EditingLockButtonText));

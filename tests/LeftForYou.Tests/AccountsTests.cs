@@ -11,7 +11,7 @@ public class AccountsTests
 {
     static VaultService Vault => App.Services.GetRequiredService<VaultService>();
 
-    static void SeedAccount(HeadlessApp app, string title, string category, string password = "") => Db(app, db =>
+    internal static void SeedAccount(HeadlessApp app, string title, string category, string password = "") => Db(app, db =>
         db.SaveAccountAsync(new AccountEntry
         {
             Title = title,

@@ -78,20 +78,25 @@ public class SettingsTests
     }
 
     [Fact]
-    public void ALockHoldsAfterARestart()
+    public void AfterALockAndARestart_TheRightCodeOpensTheAccountSecrets()
     {
         var data = Directory.CreateTempSubdirectory("lfy-test-").FullName;
         using (var app = TestApp.StartAtHome("1234", data))
         {
+            AccountsTests.SeedAccount(app, "My Bank", Models.AccountCategories.Banking, "s3cret");
             app.Tap("Tap: Settings");
             app.Tap("Button: 锁定保存区");
         }
 
-        using (var app = TestApp.Start(data))
+        using (var app = StartAtSettings(data: data))
         {
-            app.Type("Entry(Code)", "1234");
-            app.Tap("Button: Unlock");
-            Assert.True(App.Services.GetRequiredService<SessionService>().EditingLocked);
+            Assert.Contains("Button: 锁定保存区", app.Run("show"));
+            app.Tap("Tab: Accounts");
+            app.Tap("Tap: My Bank");
+            app.Tap("Button: Show password");
+            var detail = app.Run("show");
+            Assert.Contains("Label: alice", detail);
+            Assert.Contains("Label: s3cret", detail);
         }
     }
 
