@@ -15,6 +15,7 @@ public static class FormInput
     public static readonly IReadOnlyList<PhoneFormat> PhoneFormats =
     [
         new("US", "Phone (US)", "(555) 123-4567"),
+        .. PhoneRegionCatalog.All.Where(r => r.Code != "US").Select(r => new PhoneFormat(r.Code, $"Phone ({r.Code})", "")),
     ];
 
     static readonly HashSet<string> PhoneValidationRegions = new(StringComparer.OrdinalIgnoreCase) { "US" };
@@ -30,7 +31,7 @@ public static class FormInput
     }
 
     public static string PhoneFormatNote(string? regionCode) =>
-        PhoneFormats.FirstOrDefault(f => string.Equals(f.Code, regionCode?.Trim(), StringComparison.OrdinalIgnoreCase))?.Placeholder
+        PhoneFormats.FirstOrDefault(f => f.Placeholder.Length > 0 && string.Equals(f.Code, regionCode?.Trim(), StringComparison.OrdinalIgnoreCase))?.Placeholder
         ?? "Digits, spaces, + ( ) -";
 
     public static bool IsValidEmail(string? email) =>

@@ -112,8 +112,7 @@ public partial class ContactsViewModel : BaseViewModel
     }
 
     /// <summary>
-    /// Anyone who unlocks may change custom entries, but built-in ones need an admin. With no
-    /// signed-in user, only custom entries qualify.
+    /// Anyone who unlocks may change custom entries; built-in ones are not changed.
     /// </summary>
     private bool CanModify(PersonContact contact)
     {

@@ -138,7 +138,7 @@ public partial class DocumentsViewModel : BaseViewModel
     }
 
     /// <summary>
-    /// Custom documents are editable by anyone who unlocks, and others only by an admin.
+    /// Custom documents are editable by anyone who unlocks; built-in ones are not.
     /// </summary>
     private bool CanModify(GuideDocument document)
     {

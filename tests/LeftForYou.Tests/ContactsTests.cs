@@ -89,6 +89,7 @@ public sealed class ContactsTests : IDisposable
         Database.SaveProfileAsync(profile).Wait();
 
         app.Tap("Button: Add a person to call");
+        Assert.Contains("Label: Phone (GB)", app.Run("show"));
         Fill("Tom", "Uncle", " 020 7946 0958 ", "");
         app.Answer("OK");
         app.Tap("Button: Save contact");

@@ -84,7 +84,7 @@ public sealed class FilesTests : IDisposable
     {
         Import("Will", Made("will.pdf"));
         app.Answer("My will");
-        Assert.Contains("ALERT Rename | New title", app.Tap("Button: ‚úè"));
+        Assert.Contains("ALERT Rename | New title", app.Tap("Button: ✏"));
 
         Assert.Contains("Tap: My will", app.Run("show"));
         Assert.Equal("My will", Stored().Title);
@@ -103,11 +103,11 @@ public sealed class FilesTests : IDisposable
         Import("Will", Made("will.pdf"));
         var path = Stored().StoragePath;
         app.Answer("no");
-        Assert.Contains("ALERT Delete | Remove Will?", app.Tap("Button: üóë"));
+        Assert.Contains("ALERT Delete | Remove Will?", app.Tap("Button: 🗑"));
         Assert.True(File.Exists(path));
 
         app.Answer("yes");
-        app.Tap("Button: üóë");
+        app.Tap("Button: 🗑");
         Assert.Contains("Label: No files yet.", app.Run("show"));
         Assert.False(File.Exists(path));
     }
