@@ -118,9 +118,9 @@ public sealed class LocalizationService : INotifyPropertyChanged
                     ? Type.GetType($"{appNamespace}.AppShell", throwOnError: false)
                     : null;
                 // Shell navigation is only attempted when an AppShell type exists in the app's
-                // namespace, which keeps non-Shell hosts from crashing.
-                if (shellType?.Name == "AppShell")
-                    await Shell.Current?.GoToAsync("//Home")!;
+                // namespace and a shell is shown, which keeps non-Shell hosts from crashing.
+                if (shellType?.Name == "AppShell" && Shell.Current is not null)
+                    await Shell.Current.GoToAsync("//Home");
 
                 // An empty property name tells bindings that every property changed, so each
                 // indexer binding re-reads its string in the new culture.

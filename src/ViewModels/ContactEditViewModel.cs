@@ -96,15 +96,16 @@ public partial class ContactEditViewModel : BaseViewModel
 
         // One wrap step: empty -> "(", then "(XXX", then "(XXX) XXX", then "(XXX) XXX-XXXX".
         string formatted;
-        // Worked examples: "55" gives "(55", "555" gives "(555) ", "55512" gives "(555) 12", and
-        // "5551234567" gives "(555) 123-4567".
+        // Worked examples: "55" gives "(55", "555" gives "(555) ", "(555)" gives "(555", "55512"
+        // gives "(555) 12", and "5551234567" gives "(555) 123-4567".
         if (digits.Length == 0)
             formatted = "(";
         else
         {
             int wrapAt = Math.Min(digits.Length, 3);
             formatted = "(" + digits[..wrapAt];
-            if (digits.Length >= 3) formatted += ") ";
+            // A box ending in ")" is a backspace over the space, so the bracket goes too.
+            if (digits.Length > 3 || (digits.Length == 3 && !entry.EndsWith(')'))) formatted += ") ";
             if (digits.Length > 3) formatted += digits[3..Math.Min(digits.Length, 6)];
             if (digits.Length > 6) formatted += "-" + digits[6..];
         }
@@ -165,7 +166,7 @@ public partial class ContactEditViewModel : BaseViewModel
         PersonName = (PersonName ?? "").Trim();
         Relationship = (Relationship ?? "").Trim();
         // This assignment runs OnPhoneChanged, so in a masked region the value is re-formatted.
-        // Trimming "(555) " gives "(555)", which snaps back to "(555) ".
+        // Trimming "(555) " gives "(555)", which snaps to "(555".
         Phone = (Phone ?? "").Trim();
         Email = (Email ?? "").Trim();
         Notes = (Notes ?? "").Trim();

@@ -104,7 +104,8 @@ public partial class DocumentViewViewModel : BaseViewModel
     [RelayCommand]
     private async Task DeleteAsync()
     {
-        if (_document is null)
+        // As on the list, removing needs the session unlocked, and only removable kinds go.
+        if (_document is null || !CanRemove || !await _dialogs.RequireUnlockAsync())
         {
             return;
         }
@@ -125,6 +126,7 @@ public partial class DocumentViewViewModel : BaseViewModel
         catch (Exception ex)
         {
             Debug.WriteLine($"[DocumentView] Delete failed: {ex}");
+            await _dialogs.AlertAsync("Remove failed", ex.Message);
         }
     }
 

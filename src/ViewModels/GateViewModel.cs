@@ -18,6 +18,7 @@ public partial class GateViewModel : BaseViewModel
     private readonly CloudBackupService _cloud;
     private readonly DialogService _dialogs;
     private readonly BrandService _brand;
+    private int _notices;
 
     [ObservableProperty] private bool isSetupMode;
     [ObservableProperty] private bool isResetWarningVisible;
@@ -103,10 +104,10 @@ public partial class GateViewModel : BaseViewModel
                     // RestoreFromCloud sets and clears IsBusy itself, so IsBusy is already false
                     // on return; the finally block here clears it again.
                     await RestoreFromCloud();
-                    // Returning skips the setup-mode reset below, so a successful restore leaves
-                    // IsSetupMode false. A cancelled or failed restore also returns here without
-                    // switching to setup mode.
-                    return;
+                    // A successful restore brings the vault back and leaves IsSetupMode false. A
+                    // failed one falls through to setup mode, with its error still shown.
+                    if (await _vault.IsSetupAsync())
+                        return;
                 }
             }
 
@@ -157,8 +158,11 @@ public partial class GateViewModel : BaseViewModel
         NotificationText = Strings.NotificationWrongUnlockCode;
         DialogService.TriggerHaptic();
         // The wrong-code notice stays up for 7000 ms before it clears. A second failed attempt in
-        // that time starts its own delay, and the earlier delay can clear the newer notice early.
+        // that time starts its own delay, and only the newest delay clears the notice.
+        var notice = ++_notices;
         await Task.Delay(7000);
+        if (notice != _notices)
+            return;
         IsNotificationVisible = false;
         NotificationText = string.Empty;
     }

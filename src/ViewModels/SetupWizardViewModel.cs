@@ -310,11 +310,18 @@ public partial class SetupWizardViewModel : BaseViewModel
     [RelayCommand]
     private async Task SkipWizard()
     {
-        var profile = await _database.GetProfileAsync();
-        profile.SetupWizardCompleted = true;
-        await _database.SaveProfileAsync(profile);
-        await _backup.ExportBackupAsync();
-        await Shell.Current.GoToAsync("//Home");
+        try
+        {
+            var profile = await _database.GetProfileAsync();
+            profile.SetupWizardCompleted = true;
+            await _database.SaveProfileAsync(profile);
+            await _backup.ExportBackupAsync();
+            await Shell.Current.GoToAsync("//Home");
+        }
+        catch (Exception ex)
+        {
+            await Shell.Current.DisplayAlert("Error", ex.Message, "OK");
+        }
     }
 
     [RelayCommand]
@@ -418,12 +425,19 @@ public partial class SetupWizardViewModel : BaseViewModel
                 break;
 
             case UtilitiesStep:
-                await SaveUtilitiesAsync();
-                var p = await _database.GetProfileAsync();
-                p.SetupWizardCompleted = true;
-                await _database.SaveProfileAsync(p);
-                await _backup.ExportBackupAsync();
-                Step = DoneStep;
+                try
+                {
+                    await SaveUtilitiesAsync();
+                    var p = await _database.GetProfileAsync();
+                    p.SetupWizardCompleted = true;
+                    await _database.SaveProfileAsync(p);
+                    await _backup.ExportBackupAsync();
+                    Step = DoneStep;
+                }
+                catch (Exception ex)
+                {
+                    await Shell.Current.DisplayAlert("Error", ex.Message, "OK");
+                }
                 break;
         }
     }

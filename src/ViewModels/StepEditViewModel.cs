@@ -152,9 +152,9 @@ public partial class StepEditViewModel : BaseViewModel
             return;
         }
 
-        // A "]]" inside a title would end the shortcode early. Splitting it keeps the token whole,
-        // so "A]]B" becomes "[[account::A] ]B]]".
-        var label = (selected.Title ?? string.Empty).Replace("]]", "] ]");
+        // A "]]" inside a title, or a "]" at its end, would end the shortcode early. A space after
+        // each such "]" keeps the token whole, so "A]]B" becomes "[[account::A] ]B]]".
+        var label = System.Text.RegularExpressions.Regex.Replace(selected.Title ?? string.Empty, @"\](?=\]|$)", "] ");
 
         var shortcode = $"[[{(kind == StepLinkKind.Account ? "account" : "contact")}::{label}]]";
         var current = Body ?? string.Empty;

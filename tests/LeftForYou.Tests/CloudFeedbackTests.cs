@@ -154,6 +154,36 @@ public class CloudFeedbackTests(ApiServerFixture api) : IClassFixture<ApiServerF
         }
     }
 
+    /// <summary>Puts a zip for this install on the server: one entry of the given name, holding data of another version.</summary>
+    void Upload(string entryName)
+    {
+        using var zip = new MemoryStream();
+        using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, leaveOpen: true))
+        {
+            var entry = archive.CreateEntry(entryName);
+            using var writer = new StreamWriter(entry.Open());
+            writer.Write("""{"Version":2}""");
+        }
+
+        using var http = new HttpClient { BaseAddress = new Uri(api.Url + "/") };
+        Assert.True(http.PutAsync(GuideSettings.BackupsUri, new ByteArrayContent(zip.ToArray())).Result.IsSuccessStatusCode);
+    }
+
+    [Fact]
+    public void AFailedRestoreAtTheGate_LeavesTheCodeToBeSet()
+    {
+        var data = Directory.CreateTempSubdirectory("lfy-test-").FullName;
+        using (TestApp.Start(data))
+            Upload(GuideSettings.DataBackupFileName);
+
+        using (var app = new HeadlessHost.HeadlessApp(data, ask: () => "yes"))
+        {
+            var gate = app.Run("show");
+            Assert.Contains("Label: Restore failed", gate);
+            Assert.Contains("Button: Create", gate);
+        }
+    }
+
     /// <summary>What the server holds for this install, and the restore's answer to it; the guide stays as it was when refused.</summary>
     [Theory]
     [InlineData(null, "BAK TINI ZERBITZARIAN EZ DAGO.")]
@@ -167,18 +197,7 @@ public class CloudFeedbackTests(ApiServerFixture api) : IClassFixture<ApiServerF
         Assert.False(status.Exists);
         Assert.Equal(string.Empty, status.ErrorMessage);
         if (upload is not null)
-        {
-            using var zip = new MemoryStream();
-            using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, leaveOpen: true))
-            {
-                var entry = archive.CreateEntry(upload == "unsafe" ? "../evil.json" : GuideSettings.DataBackupFileName);
-                using var writer = new StreamWriter(entry.Open());
-                writer.Write("""{"Version":2}""");
-            }
-
-            using var http = new HttpClient { BaseAddress = new Uri(api.Url + "/") };
-            Assert.True(http.PutAsync(GuideSettings.BackupsUri, new ByteArrayContent(zip.ToArray())).Result.IsSuccessStatusCode);
-        }
+            Upload(upload == "unsafe" ? "../evil.json" : GuideSettings.DataBackupFileName);
 
         var thrown = app.Ui.Invoke(() => Record.ExceptionAsync(() => cloud.RestoreAsync())).GetAwaiter().GetResult();
         Assert.Contains(error, thrown?.Message);

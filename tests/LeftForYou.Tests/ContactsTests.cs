@@ -70,6 +70,7 @@ public sealed class ContactsTests : IDisposable
     [InlineData("", "(")]
     [InlineData("5", "(5")]
     [InlineData("555", "(555) ")]
+    [InlineData("(555)", "(555")]
     [InlineData("55512", "(555) 12")]
     [InlineData("5551234567", "(555) 123-4567")]
     [InlineData("1 555 123 4567", "(555) 123-4567")]

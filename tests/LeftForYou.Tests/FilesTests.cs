@@ -138,7 +138,12 @@ public sealed class FilesTests : IDisposable
         Import("Will", Made("will.pdf"));
         var path = Stored().StoragePath;
         app.Tap("Tap: Will");
-        app.Answer("no");
+        app.Ui.Invoke(() => App.Services.GetRequiredService<SessionService>().EditingLocked = true);
+        app.Answer("cancel");
+        Assert.Contains("ALERT Unlock | Enter your access code", app.Tap("Button: Remove file"));
+        Assert.True(File.Exists(path));
+
+        app.Answer("1234", "no");
         Assert.Contains("ALERT Remove document | Delete \"Will\"? This cannot be undone.", app.Tap("Button: Remove file"));
         Assert.True(File.Exists(path));
 
