@@ -6,7 +6,7 @@ using static LeftForYou.Tests.StepsTests;
 
 namespace LeftForYou.Tests;
 
-/// <summary>Jobs 8-11: the account cards, an account's detail, its editor and the categories page.</summary>
+/// <summary>The account cards, an account's detail, its editor and the categories page.</summary>
 public class AccountsTests
 {
     static VaultService Vault => App.Services.GetRequiredService<VaultService>();

@@ -57,7 +57,7 @@ public sealed class ApiServerFixture : IDisposable
     }
 }
 
-/// <summary>Jobs 17 and 2: the feedback form, and a cloud backup restored from the gate after a reset.</summary>
+/// <summary>The feedback form, and a cloud backup restored from the gate after a reset.</summary>
 public class CloudFeedbackTests(ApiServerFixture api) : IClassFixture<ApiServerFixture>
 {
     static T Get<T>() where T : notnull => App.Services.GetRequiredService<T>();

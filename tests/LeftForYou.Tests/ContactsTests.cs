@@ -7,7 +7,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace LeftForYou.Tests;
 
-/// <summary>Jobs 12 and 13: the people to call and a contact's page, from a new user's start.</summary>
+/// <summary>The people to call and a contact's page, from a new user's start.</summary>
 public sealed class ContactsTests : IDisposable
 {
     readonly HeadlessApp app = TestApp.StartAtHome();

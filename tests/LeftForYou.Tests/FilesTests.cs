@@ -8,7 +8,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace LeftForYou.Tests;
 
-/// <summary>Jobs 14 and 15: the Files list, importing a file, and the document view, from a new user's start.</summary>
+/// <summary>The Files list, importing a file, and the document view, from a new user's start.</summary>
 public sealed class FilesTests : IDisposable
 {
     readonly string picks = Directory.CreateTempSubdirectory("lfy-picks").FullName;

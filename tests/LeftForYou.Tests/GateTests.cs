@@ -3,7 +3,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace LeftForYou.Tests;
 
-/// <summary>Job 1: the gate sets the access code on the first run, unlocks with it later and resets.</summary>
+/// <summary>The gate sets the access code on the first run, unlocks with it later and resets.</summary>
 public class GateTests
 {
     [Theory]

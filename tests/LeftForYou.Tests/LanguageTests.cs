@@ -1,6 +1,6 @@
 namespace LeftForYou.Tests;
 
-/// <summary>Job 19: the language picker in Settings, its persistence across starts and the right-to-left rule.</summary>
+/// <summary>The language picker in Settings, its persistence across starts and the right-to-left rule.</summary>
 public class LanguageTests
 {
     [Fact]

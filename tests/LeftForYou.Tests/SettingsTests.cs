@@ -4,7 +4,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace LeftForYou.Tests;
 
-/// <summary>Jobs 16 and 18: Settings (profile, region, lock, code, install id, erase) and the navigation strip.</summary>
+/// <summary>Settings (profile, region, lock, code, install id, erase) and the navigation strip.</summary>
 public class SettingsTests
 {
     /// <summary>Types into the box shown under a field's label.</summary>

@@ -5,7 +5,7 @@ using LeftForYou.Services;
 
 namespace LeftForYou.Tests;
 
-/// <summary>Jobs 5-7: the steps list, the step editor and the links in a step's text.</summary>
+/// <summary>The steps list, the step editor and the links in a step's text.</summary>
 public class StepsTests
 {
     /// <summary>Runs work on the app's database (on the UI thread, as the app does) and waits for it.</summary>

@@ -6,7 +6,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace LeftForYou.Tests;
 
-/// <summary>Jobs 3 and 4: the setup wizard after Create, and Home's welcome and next step.</summary>
+/// <summary>The setup wizard after Create, and Home's welcome and next step.</summary>
 public class WizardHomeTests
 {
     [Fact]
