@@ -104,7 +104,7 @@ public sealed class AppDatabase
     }
 
     /// <summary>Accounts filed under one category, in their order.</summary>
-    public async Task<List<AccountEntry>> GetResourcesAsync(string category)
+    public async Task<List<AccountEntry>> GetAccountsByCategoryAsync(string category)
     {
         var db = await GetConnectionAsync();
         return await db.Table<AccountEntry>().Where(a => a.Category == category).OrderBy(a => a.SortOrder).ToListAsync();

@@ -24,14 +24,14 @@ public sealed class CloudBackupService
     private readonly HttpClient _http;
     private readonly AppDatabase _database;
     private readonly InstallIdService _installId;
-    private readonly DataBackupService _windowsBackup;
+    private readonly DataBackupService _dataBackup;
 
-    public CloudBackupService(IHttpClientFactory httpClientFactory, AppDatabase database, InstallIdService installId, DataBackupService windowsBackup)
+    public CloudBackupService(IHttpClientFactory httpClientFactory, AppDatabase database, InstallIdService installId, DataBackupService dataBackup)
     {
         _http = httpClientFactory.CreateClient(GuideSettings.HttpClientName);
         _database = database;
         _installId = installId;
-        _windowsBackup = windowsBackup;
+        _dataBackup = dataBackup;
     }
 
     public string InstallIdText => _installId.CurrentId.ToString("D");
@@ -61,7 +61,7 @@ public sealed class CloudBackupService
     public async Task BackupAsync(CancellationToken cancellationToken = default)
     {
         // Always backs up every category; there is no partial cloud backup.
-        var zip = await _windowsBackup.CreateSelectedBackupDataAsync(
+        var zip = await _dataBackup.CreateSelectedBackupDataAsync(
             includeContacts: true,
             includeSavedUrls: true,
             includeTemplates: true,

@@ -32,7 +32,7 @@ public sealed partial class DocumentStorageService
     /// Lets the user pick a file and copies it into the documents folder. Null when the pick is
     /// cancelled or the file is not a PDF, a text file or a Word document.
     /// </summary>
-    public async Task<GuideDocument?> CreateFromPdfAsync(string title, string category, string personName)
+    public async Task<GuideDocument?> CreateFromPickedFileAsync(string title, string category, string personName)
     {
         var picked = await FilePicker.Default.PickAsync(new PickOptions { PickerTitle = title });
         if (picked is null)

@@ -46,7 +46,7 @@ public partial class DocumentsViewModel : BaseViewModel
         if (result is null)
             return;
         var current = await _database.GetDocumentsAsync();
-        // The cap is checked before CreateFromPdfAsync runs, so a full list stops the import
+        // The cap is checked before CreateFromPickedFileAsync runs, so a full list stops the import
         // before the storage service is called.
         if (PersonListLimits.DocumentsAreFull(current))
         {
@@ -54,7 +54,7 @@ public partial class DocumentsViewModel : BaseViewModel
             return;
         }
 
-        var imported = await _storage.CreateFromPdfAsync(result.Title, result.Category, result.PersonName);
+        var imported = await _storage.CreateFromPickedFileAsync(result.Title, result.Category, result.PersonName);
         // A null result from the storage service is reported as an invalid file, and nothing is
         // written to the database.
         if (imported is null)

@@ -262,7 +262,7 @@ public partial class SetupWizardViewModel : BaseViewModel
     private string WizardRecipient => string.IsNullOrWhiteSpace(RecipientName) ? "my loved one" : RecipientName.Trim();
 
     private async Task<int> GetNextSortOrderAsync(string category) =>
-        (await _database.GetResourcesAsync(category)).Select(a => a.SortOrder).DefaultIfEmpty(-1).Max() + 1;
+        (await _database.GetAccountsByCategoryAsync(category)).Select(a => a.SortOrder).DefaultIfEmpty(-1).Max() + 1;
 
     /// <summary>
     /// Saves one of the wizard's logins as an account: the one with that key id or credential page
@@ -618,7 +618,7 @@ public partial class SetupWizardViewModel : BaseViewModel
 
     private async Task<AccountEntry?> GetWizardItemAsync(string category, string title)
     {
-        foreach (var item in await _database.GetResourcesAsync(category))
+        foreach (var item in await _database.GetAccountsByCategoryAsync(category))
         {
             // This matches CredentialPage, not Title, against the wizard title. The first match
             // wins.
