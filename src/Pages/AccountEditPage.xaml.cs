@@ -9,7 +9,7 @@ public partial class AccountEditPage : ContentPage
     public AccountEditPage()
     {
         InitializeComponent();
-        BindingContext = ServiceProviderServiceExtensions.GetRequiredService<AccountEditViewModel>(App.Services);
+        BindingContext = App.Services.GetRequiredService<AccountEditViewModel>();
     }
 
     /// <summary>

@@ -169,7 +169,7 @@ public partial class SettingsPage : ContentPage
     /// depend on one.
     /// </summary>
     private static BindingBase Translate(string key) =>
-        ((IMarkupExtension<BindingBase>)new TranslateExtension { Key = key }).ProvideValue(null!);
+        new TranslateExtension { Key = key }.ProvideValue(null!);
 
     /// <summary>
     /// Busy state disables use-install-id, backup, restore and erase through the "Invert"

@@ -236,8 +236,7 @@ public partial class SettingsViewModel : BaseViewModel
                 error = WorkflowErrorDisplay.FromException(ex);
             }
 
-            var ok = error is null;
-            if (ok)
+            if (error is null)
             {
                 await RefreshCloudStateAsync();
                 await _dialogs.AlertAsync("云端保险", "已把今天的备份送到云端，小满在你这儿备了一份。");
@@ -349,8 +348,8 @@ public partial class SettingsViewModel : BaseViewModel
     {
         var profile = await _database.GetProfileAsync();
         var region = PhoneRegionCatalog.ResolveOrDefault(SelectedPhoneRegionName);
-        var code = (newUnlockCode ?? "").Trim();
-        var confirm = (confirmUnlockCode ?? "").Trim();
+        var code = (NewUnlockCode ?? "").Trim();
+        var confirm = (ConfirmUnlockCode ?? "").Trim();
         var now = DateTime.Now;
 
         // The code pair is checked only when either box has text; both empty leaves the stored

@@ -468,7 +468,6 @@ public partial class SetupWizardViewModel : BaseViewModel
         if (await _vault.HasSecretAsync(CredentialPages.EmailAccount))
         {
             var existing = await _vault.GetCredentialAsync(CredentialPages.EmailAccount);
-            var existingKeyId = existing.PasswordKeyId;
             await SaveCredentialAsync(
                 CredentialPages.EmailAccount,
                 existing.FacilityName,
@@ -477,7 +476,7 @@ public partial class SetupWizardViewModel : BaseViewModel
                 EmailPassword,
                 existing.AccountNotes,
                 existing.IsScrambled,
-                existingKeyId);
+                existing.PasswordKeyId);
             return;
         }
 

@@ -100,9 +100,6 @@ public partial class StepEditViewModel : BaseViewModel
         if (_step is null)
             return;
 
-        var linkedAccountId = _step.LinkedAccountId;
-        var linkedContactId = _step.LinkedContactId;
-
         Accounts.Clear();
         Contacts.Clear();
 
@@ -117,8 +114,8 @@ public partial class StepEditViewModel : BaseViewModel
 
         // A missing id, an id of 0 or less, or an id that is not in the loaded list leaves that
         // picker with no selection.
-        var accountId = linkedAccountId ?? 0;
-        var contactId = linkedContactId ?? 0;
+        var accountId = _step.LinkedAccountId ?? 0;
+        var contactId = _step.LinkedContactId ?? 0;
 
         SelectedAccount = accountId > 0
             ? Accounts.FirstOrDefault(a => a.Id == accountId)
