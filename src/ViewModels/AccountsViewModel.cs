@@ -56,7 +56,7 @@ public partial class AccountsViewModel : BaseViewModel
             return;
         }
 
-        await Shell.Current.GoToAsync("accountedit?id=0");
+        await Shell.Current.GoToAsync($"{AppRoutes.AccountEdit}?id=0");
     }
 
     private async Task LoadAsync()

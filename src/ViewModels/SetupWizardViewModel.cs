@@ -116,7 +116,7 @@ public partial class SetupWizardViewModel : BaseViewModel
     public string ProgressText
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        get => (ShowStepNav ? $"Step {Step} of 7 — " : string.Empty) + _brand.DisplayName;
+        get => (ShowStepNav ? $"Step {Step} of {UtilitiesStep} — " : string.Empty) + _brand.DisplayName;
     }
 
     public string NextButtonText
@@ -302,7 +302,7 @@ public partial class SetupWizardViewModel : BaseViewModel
     /// Start goes to PrivacyStep, not NamesStep.
     /// </summary>
     [RelayCommand]
-    private void StartWizard() => Step = 1;
+    private void StartWizard() => Step = PrivacyStep;
 
     /// <summary>
     /// This marks setup complete and exports a backup without saving any wizard entries.

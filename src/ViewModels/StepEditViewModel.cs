@@ -153,7 +153,7 @@ public partial class StepEditViewModel : BaseViewModel
         // each such "]" keeps the token whole, so "A]]B" becomes "[[account::A] ]B]]".
         var label = System.Text.RegularExpressions.Regex.Replace(selected.Title ?? string.Empty, @"\](?=\]|$)", "] ");
 
-        var shortcode = $"[[{(kind == StepLinkKind.Account ? "account" : "contact")}::{label}]]";
+        var shortcode = $"[[{(kind == StepLinkKind.Account ? StepLinkMarkup.AccountKind : StepLinkMarkup.ContactKind)}::{label}]]";
         var current = Body ?? string.Empty;
         // A newline is added only when the body has text that does not already end in one, so each
         // inserted link starts its own line.
